@@ -66,7 +66,7 @@ namespace Brarito.Shared
                     }
                     // A stream that ends short of its length counts as Failed unless cancellation
                     // was requested.
-                    PreDownload.DownloadState = PreDownload.Percent > 0 && PreDownload.Percent >= 1 ? DownloadState.Completed : PreDownload.IsCancelled ? DownloadState.Cancelled : DownloadState.Failed;
+                    PreDownload.DownloadState = PreDownload.Percent > 0 && PreDownload.Percent >= 1 ? DownloadState.Downloaded : PreDownload.IsCancelled ? DownloadState.Cancelled : DownloadState.Failed;
                 }
                 catch (Exception ex)
                 {
@@ -75,7 +75,7 @@ namespace Brarito.Shared
                     PreDownload.DownloadState = ex.Message.Search("Disk", StringComparison.CurrentCultureIgnoreCase) ? DownloadState.DiskFull : PreDownload.IsCancelled ? DownloadState.Cancelled : DownloadState.Failed;
                 }
 
-                // Partial or unwanted files are removed for every outcome except Completed;
+                // Partial or unwanted files are removed for every outcome except Downloaded;
                 // failure to delete is ignored.
                 if (PreDownload.DownloadState == DownloadState.Cancelled || PreDownload.DownloadState == DownloadState.Failed || PreDownload.DownloadState == DownloadState.DiskFull)
                 {

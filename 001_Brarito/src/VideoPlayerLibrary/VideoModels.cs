@@ -15,6 +15,7 @@ namespace Brarito.VideoPlayerLibrary
 
     public enum VideoStatus
     {
+        NotReady,
         Ready,
         Buffering,
         Playing,

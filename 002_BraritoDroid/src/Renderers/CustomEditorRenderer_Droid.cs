@@ -1,7 +1,6 @@
 using Android.Content;
 using Brarito.Custom.Controls;
 using Brarito.Droid.Renderers;
-using Brarito.Questions;
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

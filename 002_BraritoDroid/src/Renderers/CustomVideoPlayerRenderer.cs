@@ -254,7 +254,7 @@ namespace Brarito.Droid.Renderers
                 // Reached end of video
                 if (videoView.CurrentPosition > 0 && videoView.Duration > 0 && videoView.Duration - videoView.CurrentPosition <= 250)
                 {
-                    status = VideoStatus.Finished;
+                    status = VideoStatus.End;
                 }
                 // Playing
                 else if (videoView.IsPlaying && videoView.CurrentPosition > 0)
@@ -273,9 +273,9 @@ namespace Brarito.Droid.Renderers
                 }
 
                 // When playback reaches that window it gets paused here, so it does not run on.
-                // This branch reports Finished on every call and returns before TimeUpdate,
+                // This branch reports End on every call and returns before TimeUpdate,
                 // without touching currentStatus.
-                if (videoView.IsPlaying && videoView.CurrentPosition > 0 && status == VideoStatus.Finished)
+                if (videoView.IsPlaying && videoView.CurrentPosition > 0 && status == VideoStatus.End)
                 {
                     videoView.Pause();
 

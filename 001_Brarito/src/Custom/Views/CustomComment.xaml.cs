@@ -1,5 +1,7 @@
+using Brarito.Custom.Controls;
 using Brarito.Pattern.Client.Models;
 using Brarito.Pattern.Client.Popups;
+using Brarito.Pattern.Client.ViewModels;
 using Brarito.Pattern.User.Models;
 using Brarito.Shared;
 using Rg.Plugins.Popup.Services;
@@ -17,7 +19,15 @@ namespace Brarito.Custom.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomComment : StackLayout
     {
-        public static readonly BindableProperty CommentProperty = BindableProperty.Create(nameof(Comment), typeof(Comment), typeof(CustomComment), propertyChanged: CommentPropertyChanged);
+        // BindableProperty: Comment
+        public static readonly BindableProperty CommentProperty = BindableProperty.Create(
+            nameof(Comment),
+            typeof(Comment),
+            typeof(CustomComment),
+            null,
+            BindingMode.OneTime,
+            propertyChanged: CommentPropertyChanged);
+
         public ObservableCollection<Comment> Replies { get; } = new ObservableCollection<Comment>();
 
         public Comment Comment
@@ -31,6 +41,45 @@ namespace Brarito.Custom.Views
                 SetValue(CommentProperty, value);
             }
         }
+
+        /// <summary>
+        /// Each read builds a new DataTemplate, so callers get a separate template instance every
+        /// time. The row it makes is an arrow icon followed by the reply view.
+        /// </summary>
+        DataTemplate ReplyTemplate => new DataTemplate(() =>
+        {
+            var replyView = new CustomCommentReply
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            // Binds to "." so each reply row takes its whole item from the list's binding context
+            // as the Comment.
+            replyView.SetBinding(CustomCommentReply.CommentProperty, new Binding("."));
+
+            var stackLayout = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 5,
+                HorizontalOptions = LayoutOptions.Fill,
+                Children =
+                {
+                    new CustomIcon
+                    {
+                        // Rotating the reply image by 180 degrees turns the arrow to point back
+                        // toward the parent comment.
+                        Source = "img_reply",
+                        Rotation = 180,
+                        Margin = new Thickness (0,30,0,0),
+                        HeightRequest = 30,
+                        WidthRequest = 30,
+                        VerticalOptions = LayoutOptions.Start
+                    },
+                    replyView
+                }
+            };
+
+            return stackLayout;
+        });
 
         /// <summary>
         /// Pushes the new comment's fields into the named child views and resets the reply state.
@@ -85,6 +134,7 @@ namespace Brarito.Custom.Views
         public CustomComment()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(replyList, ReplyTemplate);
 
             // Binding the list once to the same collection means later Clear and Add calls update
             // the UI without rebinding.

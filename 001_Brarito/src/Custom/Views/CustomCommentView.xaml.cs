@@ -181,7 +181,7 @@ namespace Brarito.Custom.Views
             // sign-in starts only when the dialog is confirmed.
             if (DatabaseManager.CurrentUser.GetUserInfo().IsNull())
             {
-                var m = new MessagePopup("Brarito","Google ile giriş yapmak istiyor musun ?",imageName2:"img_login",messageVisible:false,cancelMessage:"Sonra",autoHide:true,imageName:"img_back");
+                var m = new MessagePopup("Brarito","Google ile giriş yapmak istiyor musun ?",true,false,true,"Giriş Yap","img_login","Sonra","img_back");
                 m.DialogClosed += async (bool isApply) =>
                 {
                     if (isApply)

@@ -29,7 +29,7 @@ namespace Brarito.Custom.Views
         private async void OnTapped(object sender, EventArgs e)
         {
             // The command waits until the press animation finishes.
-            await PlayLowerAnimation(this);
+            await this.PlayLowerAnimation();
 
             // With no command, or one refusing a null parameter, a tap only animates.
             if (ClickCommand != null && ClickCommand.CanExecute(null))

@@ -27,9 +27,9 @@ namespace Brarito.Custom.Views
 
         private async void Subscription_Tapped(object sender, EventArgs e)
         {
-            // The store is queried only while the state is Unknown; once it is known, a tap goes
+            // The store is queried only while the state is Nothing; once it is known, a tap goes
             // straight to the message or the offers.
-            if (PagePropertyManager.BillingManager.SubscriptionState == BillingManager.SubscriptionStatus.Unknown)
+            if (PagePropertyManager.BillingManager.SubscriptionState == BillingManager.SubscriptionStatus.Nothing)
             {
                 // Ignores repeat taps while a store query is pending.
                 if (IsBusy)
@@ -44,7 +44,7 @@ namespace Brarito.Custom.Views
                 // A null result is treated as a store connection failure. The busy flag is cleared
                 // and the loading popup closed so a later tap can retry, while the state stays
                 // Unknown.
-                if (ExtensionManager.IsNull(purchases))
+                if (purchases == null)
                 {
                     IsBusy = false;
                     loading.Dispose();

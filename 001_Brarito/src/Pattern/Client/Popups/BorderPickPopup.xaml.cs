@@ -45,7 +45,7 @@ namespace Brarito.Pattern.Client.Popups
             if (this.isDisposed)
                 return;
 
-            if (ExtensionManager.IsNull(inAppItems))
+            if (inAppItems == null)
             {
                 NavigationManager.PopupNavigate(new MessagePopup("Bağlantı hatası", "Google play store bağlantısı kurulamıyor!", false, true, true, "Tamam", "img_done", "Geç", "img_cancel"));
                 NavigationManager.PopupNavigateBack(this);

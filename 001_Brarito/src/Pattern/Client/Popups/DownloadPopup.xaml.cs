@@ -98,8 +98,8 @@ namespace Brarito.Pattern.Client.Popups
             {
                 if (isOk)
                 {
-                    var item = DownloadingList.Find(t => t.ContentId == ToInt(Data));
-                    if (!IsNull(item))
+                    var item = DownloadingList.Find(t => t.ContentId == Data.ToInt());
+                    if (!item.IsNull())
                     {
                         item.IsCancelled = true;
                         // An item that has not started yet is marked Cancelled at once. A running

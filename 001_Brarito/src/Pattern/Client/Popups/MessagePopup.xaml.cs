@@ -1,6 +1,5 @@
 using Brarito.Custom.Views;
 using Brarito.Shared;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms.Xaml;
 
 namespace Brarito.Pattern.Client.Popups

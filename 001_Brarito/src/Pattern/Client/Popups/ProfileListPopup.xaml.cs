@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Brarito.Custom.Views;
 using Brarito.Pattern.Client.Models.MainList;
 using Brarito.Shared;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,4 +1,3 @@
-using System.Security.Policy;
 using Brarito.Custom.Views;
 using Brarito.Shared;
 using Xamarin.Forms;

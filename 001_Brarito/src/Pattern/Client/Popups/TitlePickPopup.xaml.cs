@@ -43,7 +43,7 @@ namespace Brarito.Pattern.Client.Popups
                 return;
             }
 
-            if (inAppItems.IsNull())
+            if (inAppItems == null)
             {
                 NavigationManager.PopupNavigate(new MessagePopup("Bağlantı hatası", "Google play store bağlantısı kurulamıyor!", false, true, true, "Tamam", "img_done", "Geç", "img_cancel"));
                 NavigationManager.PopupNavigateBack(this);

@@ -21,7 +21,19 @@ namespace Brarito.Pattern.Client.ViewModels
         public bool IsFollowed
         {
             get => isFollowed;
-            set => SetProperty(ref isFollowed, value);
+            // A switch of feed (the check boxes) is kept for the next visit and loads that feed.
+            set => SetProperty(ref isFollowed, value, onChanged: () =>
+            {
+                OnPropertyChanged(nameof(IsAll));
+                PreferenceManager.SetPreference("FlowType", value ? "Followed" : "All");
+                Initialize();
+            });
+        }
+
+        public bool IsAll
+        {
+            get => !IsFollowed;
+            set => IsFollowed = !value;
         }
 
         bool isRequestCompleted;
@@ -69,12 +81,11 @@ namespace Brarito.Pattern.Client.ViewModels
                 // The offset is the size of the list currently shown, so paging one feed never
                 // shifts the other. That list must already have been filled by Initialize, or
                 // Count fails on null.
-                var result = await GetComments(IsFollowed ? FlowType.Followed : FlowType.Normal,
+                var result = await GetComments(IsFollowed ? FlowType.Followed : FlowType.All,
                     IsFollowed ? FollowedComments.Count : AllComments.Count);
 
-                // Unlike the comment page, any null or empty result counts as a failure here, so
-                // an empty next page also shows the retry notice.
-                if (ExtensionManager.IsNull(result))
+                // Null means the request failed; an empty page ends the feed.
+                if (result == null)
                 {
                     NavigationManager.PopupNavigate(new MessagePopup(
                         "Bağlantı hatası",
@@ -90,10 +101,12 @@ namespace Brarito.Pattern.Client.ViewModels
                 if (IsFollowed)
                 {
                     result.ForEach((t) => FollowedComments.Add(t));
+                    FollowedMaxCount = FollowedComments.Count + (result.Count > 0 ? 1 : 0);
                 }
                 else
                 {
                     result.ForEach((t) => AllComments.Add(t));
+                    AllMaxCount = AllComments.Count + (result.Count > 0 ? 1 : 0);
                 }
 
                 IsRequestCompleted = true;
@@ -107,11 +120,12 @@ namespace Brarito.Pattern.Client.ViewModels
         async void Initialize()
         {
             // The chosen feed is remembered between sessions; any stored value other than
-            // "Followed" falls back to the everyone feed.
-            IsFollowed = PreferenceManager.GetPreference("FlowType") == "Followed";
-            var result = await GetComments(IsFollowed ? FlowType.Followed : FlowType.Normal, 0);
+            // "Followed" falls back to the everyone feed. The field is set: the property would
+            // save and load again.
+            isFollowed = PreferenceManager.GetPreference("FlowType") == "Followed";
+            var result = await GetComments(IsFollowed ? FlowType.Followed : FlowType.All, 0);
 
-            if (ExtensionManager.IsNull(result))
+            if (result == null)
             {
                 MessagePopup popup = new MessagePopup(
                     "Bağlantı hatası",
@@ -124,14 +138,17 @@ namespace Brarito.Pattern.Client.ViewModels
             }
 
             // Only the chosen feed is loaded; the other collection stays null until something
-            // fills it.
+            // fills it. The Flow answer carries no total: while pages bring comments, one more
+            // is asked for at the end of the list.
             if (IsFollowed)
             {
                 FollowedComments = ExtensionManager.ToObservableCollection(result);
+                FollowedMaxCount = result.Count + (result.Count > 0 ? 1 : 0);
             }
             else
             {
                 AllComments = ExtensionManager.ToObservableCollection(result);
+                AllMaxCount = result.Count + (result.Count > 0 ? 1 : 0);
             }
         }
     }

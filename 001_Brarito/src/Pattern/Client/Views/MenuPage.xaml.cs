@@ -1,4 +1,3 @@
-using Brarito.Custom.Models;
 using Brarito.Pattern.Client.ViewModels;
 using Brarito.Shared;
 using FFImageLoading.Forms;
@@ -39,6 +38,7 @@ namespace Brarito.Pattern.Client.Views
                 new MenuItem("İndirilenler", "img_download_done"),
                 new MenuItem("Ayarlar", "img_settings"),
                 new MenuItem("Abonelik","img_subscriptions"),
+                new MenuItem("Yorum Akışı", "img_comment_baloon"),
                 new MenuItem("Hakkında", "img_info") 
             });
         }
@@ -66,6 +66,9 @@ namespace Brarito.Pattern.Client.Views
                     break;
                 case "Abonelik":
                     NavigationManager.PageNavigate(nameof(SubscriptionAboutPage), null);
+                    break;
+                case "Yorum Akışı":
+                    NavigationManager.PageNavigate(nameof(FlowPage), null);
                     break;
                 case "Hakkında":
                     NavigationManager.PageNavigate(nameof(AboutPage), null);

@@ -1,8 +1,11 @@
+using System.Collections.Generic;
 using Brarito.Custom.Controls;
 using Brarito.Custom.Views;
+using Brarito.Pattern.Client.ViewModels;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace Brarito.Pattern.Client.Views
@@ -10,6 +13,25 @@ namespace Brarito.Pattern.Client.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProfilePage : ContentPage
 	{
+		private ProfilePageViewModel viewModel;
+		private StackLayout favoritesAllLayout;
+		private StackLayout watchedsAllLayout;
+		private StackLayout watchingsAllLayout;
+
+        public ProfilePage()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+            Visual = VisualMarker.Material;
+            BindingContext = viewModel = new ProfilePageViewModel(this);
+        }
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			viewModel.OnAppearing();
+		}
+
 		/// <summary>
 		/// Content overlaps the 400-high header by the -405 top margin, so toolbar and avatar sit
 		/// on the blurred banner; changing the header height needs this margin changed too.
@@ -77,7 +99,7 @@ namespace Brarito.Pattern.Client.Views
 			};
 
 			var logoutButton = new CustomIconButton { Rotation = -180d };
-			logoutButton.SetValue(Layout.PaddingProperty, new Thickness(0d, 0d, 0d, 2d));
+			logoutButton.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0d, 0d, 0d, 2d));
 			logoutButton.SetValue(CustomIconButton.IconProperty, "img_logout");
 			logoutButton.SetValue(CustomIconButton.IconSizeProperty, 48d);
 			logoutButton.SetBinding(CustomIconButton.ClickCommandProperty, "LogoutCommand");
@@ -172,7 +194,7 @@ namespace Brarito.Pattern.Client.Views
 
 			var favoritesList = new StackLayout { Margin = new Thickness(5d, 0d, 5d, 3d) };
 			favoritesList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Favorites", BindingMode.OneWay));
-			var favoritesTemplateLoader = new cw { root = this };
+			var favoritesTemplateLoader = new ContentItemTemplate { root = this };
 			var favoritesTemplate = new DataTemplate(favoritesTemplateLoader.LoadDataTemplate);
 			favoritesTemplateLoader.parentValues = new object[]
 			{
@@ -227,7 +249,7 @@ namespace Brarito.Pattern.Client.Views
 
 			var watchedsList = new StackLayout { Margin = new Thickness(5d, 0d, 5d, 3d) };
 			watchedsList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Watcheds", BindingMode.OneWay));
-			var watchedsTemplateLoader = new cx { root = this };
+			var watchedsTemplateLoader = new ContentItemTemplate { root = this };
 			var watchedsTemplate = new DataTemplate(watchedsTemplateLoader.LoadDataTemplate);
 			watchedsTemplateLoader.parentValues = new object[]
 			{
@@ -282,7 +304,7 @@ namespace Brarito.Pattern.Client.Views
 
 			var watchingsList = new StackLayout { Margin = new Thickness(5d, 0d, 5d, 3d) };
 			watchingsList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Watchings", BindingMode.OneWay));
-			var watchingsTemplateLoader = new cy { root = this };
+			var watchingsTemplateLoader = new ContentItemTemplate { root = this };
 			var watchingsTemplate = new DataTemplate(watchingsTemplateLoader.LoadDataTemplate);
 			watchingsTemplateLoader.parentValues = new object[]
 			{
@@ -317,6 +339,135 @@ namespace Brarito.Pattern.Client.Views
 		{
 			return (Style)Application.Current.Resources[key];
 		}
+
+        /// <summary>
+        /// A new row tree, gesture and transformation are built for every item the template
+        /// creates.
+        /// </summary>
+        private DataTemplate CreateContentTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var dataLayout = new CustomDataLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    Spacing = 5,
+                    Margin = new Thickness(5, 0, 5, 0)
+                };
+                dataLayout.SetBinding(CustomDataLayout.DataProperty, "MainId");
+                dataLayout.SetBinding(CustomDataLayout.DataSecondaryProperty, "EpisodeId");
+                dataLayout.SetBinding(CustomDataLayout.DataTertiaryProperty, "SubTitle");
+
+                // The whole CustomDataLayout is passed as the command parameter, so ContentCommand
+                // receives the layout carrying MainId, EpisodeId and SubTitle rather than the
+                // bound item itself.
+                var tapGesture = new TapGestureRecognizer { CommandParameter = dataLayout };
+                // The command is looked up on the nearest ancestor whose BindingContext is a
+                // ProfilePageViewModel, because each row's own BindingContext is its item. OneTime
+                // means a command replaced later is not picked up.
+                tapGesture.SetBinding(TapGestureRecognizer.CommandProperty,
+                    new Binding("ContentCommand", BindingMode.OneTime,
+                        source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ProfilePageViewModel))));
+                dataLayout.GestureRecognizers.Add(tapGesture);
+
+                var image = new CachedImage
+                {
+                    Style = (Style)(Resources.TryGetValue("CacheImage", out var style)
+                        ? style
+                        : Application.Current.Resources["CacheImage"]),
+                    Aspect = Aspect.AspectFit,
+                    HeightRequest = 50,
+                    WidthRequest = 50
+                };
+                image.SetBinding(CachedImage.SourceProperty, "Image");
+                // Corner sizes of 60 on a 50-unit image round every corner fully, giving a
+                // circular thumbnail.
+                image.Transformations.Add(new CornersTransformation
+                {
+                    TopLeftCornerSize = 60,
+                    TopRightCornerSize = 60,
+                    BottomLeftCornerSize = 60,
+                    BottomRightCornerSize = 60,
+                    CornersTransformType = CornerTransformType.AllRounded
+                });
+                dataLayout.Children.Add(image);
+
+                var titleLabel = new Label
+                {
+                    FontSize = 14,
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Margin = new Thickness(5, 0, 5, 0),
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                titleLabel.SetBinding(Label.TextProperty, "Title");
+                dataLayout.Children.Add(titleLabel);
+
+                return dataLayout;
+            });
+        }
+
+        /// <summary>
+        /// Builds one row for the saved-items list; the returned layout is the row view, and its
+        /// binding context is the row's item.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            var dataLayout = new CustomDataLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+            };
+
+            dataLayout.SetBinding(CustomDataLayout.DataProperty, new Binding {Path = "MainId"});
+            dataLayout.SetBinding(CustomDataLayout.DataSecondaryProperty, new Binding {Path = "EpisodeId"});
+            dataLayout.SetBinding(CustomDataLayout.DataTertiaryProperty, new Binding {Path = "SubTitle"});
+
+
+            dataLayout.Spacing = 5;
+            dataLayout.Margin = new Thickness(5, 0, 5, 0);
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            // The command is looked up on the nearest ancestor whose binding context is
+            // ProfilePageViewModel, because the row's own context is the item. OneTime binds it once.
+            tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding
+            {
+                Source = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ProfilePageViewModel)),
+                Path = "ContentCommand", Mode = BindingMode.OneTime,
+            });
+            // The layout itself, not its binding context, is the command parameter, so the command
+            // reads the identifiers from the layout's Data properties.
+            tapGestureRecognizer.CommandParameter = dataLayout;
+            dataLayout.GestureRecognizers.Add(tapGestureRecognizer);
+
+            var image = new FFImageLoading.Forms.CachedImage
+            {
+                Style = GetStyle("CacheImage"),
+                Aspect = Aspect.AspectFit,
+                HeightRequest = 50,
+                WidthRequest = 50,
+            };
+            image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding
+            {
+                Path = "Image",
+            });
+            // Corner sizes of 60 on a 50-unit image round every corner fully, giving a round
+            // thumbnail.
+            image.Transformations.Add(new FFImageLoading.Transformations.CornersTransformation
+            {
+                TopLeftCornerSize = 60, TopRightCornerSize = 60, BottomLeftCornerSize = 60, BottomRightCornerSize = 60,
+                CornersTransformType = FFImageLoading.Transformations.CornerTransformType.AllRounded
+            });
+            dataLayout.Children.Add(image);
+            var titleLabel = new Label();
+            titleLabel.SetBinding(Label.TextProperty, new Binding {Path = "Title",});
+            titleLabel.FontSize = 14;
+            // Tail truncation keeps the title on one line.
+            titleLabel.LineBreakMode = LineBreakMode.TailTruncation;
+            titleLabel.Margin = new Thickness(5, 0, 5, 0);
+            titleLabel.HorizontalTextAlignment = TextAlignment.Center;
+            titleLabel.VerticalTextAlignment = TextAlignment.Center;
+            dataLayout.Children.Add(titleLabel);
+            return dataLayout;
+        }
 
 		/// <summary>
 		/// Stop colour follows the app theme, light first, dark second.
@@ -354,6 +505,106 @@ namespace Brarito.Pattern.Client.Views
 				HorizontalOptions = LayoutOptions.Start,
 				VerticalOptions = LayoutOptions.Center
 			};
+		}
+
+		private sealed partial class ContentItemTemplate
+		{
+			internal ProfilePage root;
+			internal object[] parentValues;
+
+			internal object LoadDataTemplate()
+			{
+				var dataLayout = new CustomDataLayout();
+				var nameScope = new Xamarin.Forms.Internals.NameScope();
+				Xamarin.Forms.Internals.NameScope.SetNameScope(dataLayout, nameScope);
+				((INameScope)nameScope).RegisterName("dataLayout", dataLayout);
+				if (dataLayout.StyleId == null)
+				{
+					dataLayout.StyleId = "dataLayout";
+				}
+
+				dataLayout.Orientation = StackOrientation.Horizontal;
+				dataLayout.SetBinding(CustomDataLayout.DataProperty, "MainId");
+				dataLayout.SetBinding(CustomDataLayout.DataSecondaryProperty, "EpisodeId");
+				dataLayout.SetBinding(CustomDataLayout.DataTertiaryProperty, "SubTitle");
+				dataLayout.Spacing = 5;
+				dataLayout.Margin = new Thickness(5, 0, 5, 0);
+
+				// Resolved by walking up the visual tree to the ProfilePageViewModel, so the tap
+				// command comes from the page's view model rather than from the row's own item
+				// binding context.
+				var ancestorSource = ((IMarkupExtension<RelativeBindingSource>)new RelativeSourceExtension
+				{
+					AncestorType = typeof(ProfilePageViewModel)
+				}).ProvideValue(null);
+
+				var tapGesture = new TapGestureRecognizer();
+				// OneTime binding: the command is read once when the row is built, and a later
+				// change to ContentCommand does not reach existing rows.
+				tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ContentCommand", BindingMode.OneTime, source: ancestorSource));
+				// The parameter is the layout itself, not the item, so the command reads MainId,
+				// EpisodeId and SubTitle from the layout's bound data properties.
+				tapGesture.CommandParameter = dataLayout;
+				dataLayout.GestureRecognizers.Add(tapGesture);
+
+				var image = new CachedImage
+				{
+					Style = FindStyle("CacheImage"),
+				};
+				image.SetBinding(CachedImage.SourceProperty, "Image");
+				image.Aspect = Aspect.AspectFit;
+				image.HeightRequest = 50;
+				image.WidthRequest = 50;
+				// A 60 corner size on a 50x50 image rounds all four corners fully, so the
+				// thumbnail renders close to a circle.
+				image.Transformations.Add(new CornersTransformation
+				{
+					TopLeftCornerSize = 60,
+					TopRightCornerSize = 60,
+					BottomLeftCornerSize = 60,
+					BottomRightCornerSize = 60,
+					CornersTransformType = CornerTransformType.AllRounded,
+				});
+				dataLayout.Children.Add(image);
+
+				var titleLabel = new Label();
+				titleLabel.SetBinding(Label.TextProperty, "Title");
+				titleLabel.FontSize = 14;
+				titleLabel.LineBreakMode = LineBreakMode.TailTruncation;
+				titleLabel.Margin = new Thickness(5, 0, 5, 0);
+				titleLabel.HorizontalTextAlignment = TextAlignment.Center;
+				titleLabel.VerticalTextAlignment = TextAlignment.Center;
+				dataLayout.Children.Add(titleLabel);
+
+				return dataLayout;
+			}
+
+			private Style FindStyle(string key)
+			{
+				// Lookup order: each parent element's resources, then parent dictionaries, then
+				// application resources. The first match wins, and a missing key throws rather
+				// than returning null.
+				if (parentValues != null)
+				{
+					foreach (var parent in parentValues)
+					{
+						if (parent is VisualElement element && element.Resources != null && element.Resources.TryGetValue(key, out var value))
+						{
+							// The cast throws if the key maps to something other than a Style.
+							return (Style)value;
+						}
+						if (parent is ResourceDictionary dictionary && dictionary.TryGetValue(key, out var dictionaryValue))
+						{
+							return (Style)dictionaryValue;
+						}
+					}
+				}
+				if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out var appValue))
+				{
+					return (Style)appValue;
+				}
+				throw new KeyNotFoundException(key);
+			}
 		}
 	}
 }

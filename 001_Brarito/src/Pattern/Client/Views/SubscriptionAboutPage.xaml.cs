@@ -1,7 +1,5 @@
 using Brarito.Pattern.Client.Popups;
 using Brarito.Shared;
-using Brarito.Shared.Models.DTO;
-using Brarito.Shared.Models.Enums;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,14 +17,14 @@ namespace Brarito.Pattern.Client.Views
         {
             base.OnAppearing();
             // The store is queried only while no subscription is known.
-            if (PagePropertyManager.BillingManager.SubscriptionState == SubscriptionTypes.None)
+            if (PagePropertyManager.BillingManager.SubscriptionState == BillingManager.SubscriptionStatus.Nothing)
             {
                 LoadingPopup loading = new LoadingPopup();
                 NavigationManager.PopupNavigate(loading);
                 var result = await PagePropertyManager.BillingManager.GetPurchase(BillingManager.BillingType.Subscription);
-                // A null result means the store could not be reached. The state stays None, so the
+                // A null result means the store could not be reached. The state stays Nothing, so the
                 // store is asked again the next time the page appears.
-                if (result.IsNull())
+                if (result == null)
                 {
                     loading.Dispose();
                     NavigationManager.PopupNavigate(new MessagePopup("Uyarı", "Google play store bağlantısı kurulamıyor! Abonelik durum bilgisi gösterilemeyecek.", false, true, true, "Tamam", "img_done", "Geç", "img_cancel"));

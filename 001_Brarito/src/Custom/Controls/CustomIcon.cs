@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Brarito.Custom.Controls
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public class CustomIcon : Image
+    {
+    }
+}

@@ -1,0 +1,29 @@
+using Brarito.Pattern.Client.Popups;
+using Brarito.Pattern.Client.ViewModels;
+using Brarito.Pattern.Client.Views;
+using Brarito.VideoPlayerLibrary;
+using Xamarin.Forms;
+
+namespace Brarito.Shared
+{
+    public static class PagePropertyManager
+    {
+        #region Properties
+
+        /// <summary>
+        /// One instance for the whole app; views bind to it.
+        /// </summary>
+        public static BillingManager BillingManager { get; } = new BillingManager();
+        public static MainPageViewModel MainPageViewModel { get; set; }
+        public static MainPage MainPage { get; set; }
+        public static PlayerPage PlayerPage { get; set; }
+        /// <summary>
+        /// The last VideoPlayer created; it sets itself here.
+        /// </summary>
+        public static VideoPlayer ActivePlayer { get; set; }
+        public static DownloadPopup ActiveDownload { get; set; }
+        public static Shell Current => Shell.Current;
+
+        #endregion Properties
+    }
+}
