@@ -181,7 +181,7 @@ namespace Brarito.Device
                     "1" or "e-posta" => 1,
                     "2" or "ad" => 2,
                     "3" or "devam" => 3,
-                    "4" or "i̇ptal" or "iptal" => 4,
+                    "4" or "i̇ptal" or "iptal" or "İptal" => 4,
                     _ => string.Equals(target, email, StringComparison.CurrentCultureIgnoreCase) && email != "" ? 1
                         : string.Equals(target, name, StringComparison.CurrentCultureIgnoreCase) && name != "" ? 2 : 0
                 };

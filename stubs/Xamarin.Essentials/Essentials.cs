@@ -63,17 +63,6 @@ namespace Xamarin.Essentials
                 values[key] = value;
             Store.Save(File, values);
         }
-
-        public static bool ContainsKey(string key) => Store.Load(File).ContainsKey(key);
-
-        public static void Remove(string key)
-        {
-            var values = Store.Load(File);
-            if (values.Remove(key))
-                Store.Save(File, values);
-        }
-
-        public static void Clear() => Store.Save(File, new Dictionary<string, string>());
     }
 
     public enum NetworkAccess { Unknown = 0, None = 1, Local = 2, ConstrainedInternet = 3, Internet = 4 }

@@ -80,11 +80,16 @@ namespace Xamarin.Forms.Platform.Android
         public static void LongPress(Element element) =>
             Run(TouchEffect(element, "LongPressCommand"), TouchEffect(element, "LongPressCommandParameter"));
 
-        // The keyboard replaces the field's text; it takes no more than MaxLength characters.
+        // The keyboard replaces the field's text; it takes no more than MaxLength characters. On a slider, the finger drags it to that value.
         public static void Type(Element element, string text)
         {
             if (element is InputView input)
                 input.Text = text.Length > input.MaxLength ? text.Substring(0, input.MaxLength) : text;
+            if (element is Slider slider && double.TryParse(text, out var value))
+            {
+                slider.Value = value;
+                ((ISliderController)slider).SendDragCompleted();
+            }
         }
 
         // One swipe to the end of a list: Scrolled with the last item in view, then the remaining-items threshold.
@@ -268,6 +273,9 @@ namespace Xamarin.Forms.Platform.Android
                 case CheckBox checkBox:
                     text = checkBox.IsChecked ? "☑" : "☐";
                     break;
+                case Slider slider:
+                    text = $"<{slider.Value:0}>";
+                    break;
                 case ActivityIndicator indicator when indicator.IsRunning:
                     text = "…";
                     break;
@@ -286,7 +294,7 @@ namespace Xamarin.Forms.Platform.Android
                 return false;
             if (element is Cell cell)
                 return cell.Parent is ListView list && list.SelectionMode != ListViewSelectionMode.None;
-            return element is Button || element is InputView || element is CheckBox || element is ItemsView
+            return element is Button || element is InputView || element is CheckBox || element is Slider || element is ItemsView
                 || element.Parent is SelectableItemsView items && items.SelectionMode != SelectionMode.None
                 || TapGestures(element).Any()
                 || TouchEffect(element, "Command") != null || TouchEffect(element, "LongPressCommand") != null;

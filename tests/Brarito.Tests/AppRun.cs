@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Brarito.Device;
 using Brarito.Server;
 using Xamarin.Essentials;
 using Xunit;
@@ -71,11 +72,7 @@ namespace Brarito.Tests
 
         string Start()
         {
-            var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Brarito.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            var info = new ProcessStartInfo("dotnet", new[] { Path.Combine(root, "stubs", "Device", "bin", configuration, "net10.0", "Device.dll"), DataDirectory })
+            var info = new ProcessStartInfo("dotnet", new[] { Path.Combine(AppContext.BaseDirectory, "Device.dll"), DataDirectory })
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -133,6 +130,23 @@ namespace Brarito.Tests
                     device.Kill(true);
             }
             device.Dispose();
+        }
+
+        // SQLite connections of the app stay open for the whole process, so every phone started in
+        // this process keeps one data folder.
+        static readonly string inProcessData = Directory.CreateTempSubdirectory("brarito-inprocess-").FullName;
+
+        /// <summary>
+        /// A phone in this test process, for tests that look inside the app; the server address is
+        /// the given one, or one where nothing listens.
+        /// </summary>
+        public static Phone StartInProcess(string serverAddress = null)
+        {
+            var phone = new Phone(inProcessData);
+            FileSystem.AppDataDirectory = inProcessData;
+            Preferences.Set("ServerAddress", serverAddress ?? ClosedAddress());
+            phone.Start();
+            return phone;
         }
 
         public static string ClosedAddress()

@@ -43,7 +43,7 @@ namespace Brarito.Tests
         [Fact]
         public void SleepAndWakeReachTheApplicationManager()
         {
-            using var phone = StartInProcess();
+            using var phone = AppRun.StartInProcess();
             phone.Do("sleep");
             Assert.False(ApplicationManager.IsApplicationAwake);
             phone.Do("wake");
@@ -53,22 +53,13 @@ namespace Brarito.Tests
         [Fact]
         public void DiskFullIsShownOnce()
         {
-            using var phone = StartInProcess();
+            using var phone = AppRun.StartInProcess();
             ExceptionCatch.Execute(new Exception("database or disk is full"));
             Assert.Contains("Disk dolu", phone.Do("screen"));
             Assert.DoesNotContain("Disk dolu", phone.Do("tap Anladım"));
 
             ExceptionCatch.Execute(new Exception("Disk I/O error"));
             Assert.DoesNotContain("Disk dolu", phone.Do("screen"));
-        }
-
-        static Phone StartInProcess()
-        {
-            var phone = new Phone();
-            FileSystem.AppDataDirectory = phone.DataDirectory;
-            Preferences.Set("ServerAddress", AppRun.ClosedAddress());
-            phone.Start();
-            return phone;
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace Brarito.Shared
 
                 if (!ExtensionManager.IsNull(design))
                 {
-                    flow.Add(new Flow(new LayoutCombine(design.Id, t.ContentId, design.Title, t.Subtitle, design.Image, DataType.Null, 0), t));
+                    flow.Add(new Flow(new LayoutCombine(design.Id, t.ContentId, design.Title, design.Title, design.Image, DataType.Null, 0), t));
                 }
             });
 

@@ -293,9 +293,9 @@ namespace Brarito.Custom.Views
                 {
                     this.IsBusy = true;
 
-                    // This assumes the card's direct parent is a CollectionView. Any other parent
-                    // makes the cast throw.
-                    NavigationManager.PopupNavigate(new CommentMorePopup(this, (CollectionView)base.Parent, null, Comment));
+                    // The card's parent is the CollectionView, or in the flow the CustomFlowComment
+                    // inside it.
+                    NavigationManager.PopupNavigate(new CommentMorePopup(this, base.Parent as CollectionView ?? (CollectionView)base.Parent.Parent, null, Comment));
 
                     this.IsBusy = false;
                 },
@@ -371,8 +371,7 @@ namespace Brarito.Custom.Views
                     }
                 });
 
-                var rep = Replies.ToList().FindAll(t => t.IsSelf);
-                Comment.IsMoreReply = Replies.Count < Comment.ReplyCount - (rep.IsNull() ? 0 : rep.Count);
+                Comment.IsMoreReply = Replies.Count < Comment.ReplyCount;
                 Comment.IsReplyLoading = false;
 
                 Comment.IsShowReplies = true;
@@ -411,8 +410,7 @@ namespace Brarito.Custom.Views
                     }
                 });
 
-                var rep = Replies.ToList().FindAll(t => t.IsSelf);
-                Comment.IsMoreReply = Replies.Count < Comment.ReplyCount - (rep.IsNull() ? 0 : rep.Count);
+                Comment.IsMoreReply = Replies.Count < Comment.ReplyCount;
                 Comment.IsReplyLoading = false;
                 this.IsReplyBusy = false;
             },

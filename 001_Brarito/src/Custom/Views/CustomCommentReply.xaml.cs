@@ -236,11 +236,11 @@ namespace Brarito.Custom.Views
 					IsBusy = true;
 
 					// The casts assume this view sits in a StackLayout inside another StackLayout,
-					// with a CollectionView two levels above that. Any other nesting throws
-					// InvalidCastException here.
+					// with a CollectionView two levels above that (three in the flow, where the card
+					// sits in a CustomFlowComment).
 					StackLayout rootLayout = (StackLayout)((StackLayout)Parent).Parent;
 
-					CollectionView rootContent = (CollectionView)rootLayout.Parent.Parent;
+					CollectionView rootContent = rootLayout.Parent.Parent as CollectionView ?? (CollectionView)rootLayout.Parent.Parent.Parent;
 
 					NavigationManager.PopupNavigate(new CommentMorePopup(this, rootContent, rootLayout, Comment));
 

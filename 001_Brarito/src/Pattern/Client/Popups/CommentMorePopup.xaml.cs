@@ -108,10 +108,11 @@ namespace Brarito.Pattern.Client.Popups
                         // A null replies layout means the deleted item is a top-level comment.
                         if (Replies.IsNull())
                         {
-                            System.Collections.ObjectModel.ObservableCollection<Comment> comments = Comments.ItemsSource as System.Collections.ObjectModel.ObservableCollection<Comment>;
+                            System.Collections.IList comments = (System.Collections.IList)Comments.ItemsSource;
                             // The match is looked up on a copy, and that same instance is then
-                            // removed from the live collection so the list view updates.
-                            Comment comment = comments.ToList().Find(t => t.CommentId == Comment.CommentId);
+                            // removed from the live collection so the list view updates. In the
+                            // flow the item is the Flow holding the comment.
+                            object comment = comments.Cast<object>().ToList().Find(t => (t as Comment)?.CommentId == Comment.CommentId || (t as Flow)?.Comment == Comment);
                           
                             comments.Remove(comment);
                         }
@@ -128,9 +129,8 @@ namespace Brarito.Pattern.Client.Popups
                                 Replies.IsVisible = false;
                             }
 
-                            // The parent is the top-level comment whose CommentId equals the
-                            // reply's ReplyId.
-                            Comment comment = (Comments.ItemsSource as System.Collections.ObjectModel.ObservableCollection<Comment>).ToList().Find(t => t.CommentId == reply.ReplyId);
+                            // The parent is the comment of the card holding the replies.
+                            Comment comment = ((CustomComment)Replies.Parent).Comment;
 
                             // The guard keeps the count from going below zero; for example, 1
                             // becomes 0 and the show-replies button is hidden.

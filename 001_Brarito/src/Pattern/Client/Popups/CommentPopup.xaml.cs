@@ -1,4 +1,5 @@
 using Brarito.Pattern.Client.Models;
+using Brarito.Pattern.Client.ViewModels;
 using Brarito.Shared;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
@@ -85,7 +86,14 @@ namespace Brarito.Pattern.Client.Popups
                         Comment.IsShowRepliesButton = Comment.IsShowReplies = Replies.IsVisible = true;
                     }
                     else
+                    {
                         (Comments.ItemsSource as ObservableCollection<Comment>).Insert(0, comment);
+                        // The list's known total grows with it, or paging would stop before the last page.
+                        if (Comments.BindingContext is CommentPageViewModel page)
+                            page.MaxCount++;
+                        else if (Comments.BindingContext is PlayerPageViewModel player)
+                            player.MaxCount++;
+                    }
 
                     NavigationManager.PopupNavigateBack(this);
                     return;

@@ -134,7 +134,7 @@ namespace Brarito.Pattern.Client.ViewModels
                                     // point at any files that remain.
                                     DatabaseManager.CurrentClient.GetDownloadList().ForEach(t =>
                                     {
-                                        System.IO.File.Delete(t.ImagePath);
+                                        if (System.IO.File.Exists(t.ImagePath)) System.IO.File.Delete(t.ImagePath);
                                         System.IO.File.Delete(t.FilePath);
                                     });
 
@@ -181,7 +181,7 @@ namespace Brarito.Pattern.Client.ViewModels
                                     // of the same title. It is deleted only when this is the last
                                     // download with that MainId.
                                     var found = list.FindAll(t => t.MainId == item.MainId);
-                                    if (!found.IsNull() && found.Count < 2) System.IO.File.Delete(item.ImagePath);
+                                    if (!found.IsNull() && found.Count < 2 && System.IO.File.Exists(item.ImagePath)) System.IO.File.Delete(item.ImagePath);
 
                                     System.IO.File.Delete(item.FilePath);
 

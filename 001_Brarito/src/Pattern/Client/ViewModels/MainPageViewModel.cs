@@ -126,9 +126,10 @@ namespace Brarito.Pattern.Client.ViewModels
 
         /// <summary>
         /// Same flow as ListsPageViewModel.ClickCommand: the anime's current episode list is
-        /// fetched, then the player opens with "sourceType,animeId,episodeId".
+        /// fetched, then the player opens with "sourceType,animeId,episodeId". NotificationPage
+        /// opens its episodes through it too.
         /// </summary>
-        private async Task OpenEpisode(string mainId, string episodeId)
+        public async Task OpenEpisode(string mainId, string episodeId)
         {
             LoadingPopup loading = new LoadingPopup();
             NavigationManager.PopupNavigate(loading);

@@ -1,6 +1,5 @@
 using Brarito.Custom.Controls;
 using Brarito.Pattern.Client.Models;
-using Brarito.Pattern.Client.Popups;
 using Brarito.Shared;
 using System;
 using System.Collections.Generic;
@@ -27,35 +26,13 @@ namespace Brarito.Pattern.Client.Views
         }
 
         /// <summary>
-        /// Plays the episode as ListsPage does for episode rows: the anime's current episode list
-        /// is fetched, then the player opens with "sourceType,animeId,episodeId".
+        /// Plays the episode as the home page's episode rows do.
         /// </summary>
         private async void Notification_Tapped(object sender, EventArgs e)
         {
             CustomDataLayout view = (CustomDataLayout)sender;
             await view.PlayAnimation();
-            LoadingPopup loading = new LoadingPopup();
-            NavigationManager.PopupNavigate(loading);
-            var content = await InitializeManager.GetContent(view.Data.ToInt());
-            loading.Dispose();
-
-            if (content.Item4 == "Connection Failed")
-                NavigationManager.PopupNavigate(new MessagePopup("Bağlantı hatası",
-                "Internet bağlantısı kurulamadı. Lütfen kısa süre sonra tekrar dene.",
-                false, false, false, "Tamam", "img_done", "Geç", "img_cancel"));
-            else if (content.Item4 == "Anime Is Null")
-                NavigationManager.PopupNavigate(new MessagePopup("Anime bulunamadı",
-                "Bu anime bulunamadı! Bakım için kaldırılmış olabilir, lütfen gün içerisinde tekrar dene.",
-                false, false, false, "Tamam", "img_done", "Geç", "img_cancel"));
-            else if (content.Item1.Find(t => t.Id == view.DataSecondary.ToInt()).IsNull())
-                NavigationManager.PopupNavigate(new MessagePopup("Bölüm bulunamadı",
-                "Bu bölüm kaldırılmış veya değiştirilmiş. Lütfen bölümü anime sayfasından açmayı dene.",
-                false, false, false, "Tamam", "img_done", "Geç", "img_cancel"));
-            else
-            {
-                NavigationManager.CurrentContentList = content.Item1;
-                NavigationManager.PageNavigate("PlayerPage", string.Format("{0},{1},{2}", VideoPlayerLibrary.SourceType.Uri, view.Data, view.DataSecondary));
-            }
+            await PagePropertyManager.MainPageViewModel.OpenEpisode(view.Data, view.DataSecondary);
         }
     }
 }

@@ -32,6 +32,7 @@ namespace Brarito.Pattern.Client.Views
                 }
                 // An empty purchase list passes null here, and only the first purchase is used.
                 PagePropertyManager.BillingManager.UpdateSubscriptionState(result.FirstOrDefault());
+                loading.Dispose();
             }
         }
     }
