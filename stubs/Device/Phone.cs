@@ -64,6 +64,7 @@ namespace Brarito.Device
             {
                 case "tap":
                 case "longpress":
+                case "doubletap":
                 case "scroll":
                     error = Touch(verb, rest);
                     break;
@@ -93,7 +94,7 @@ namespace Brarito.Device
                 case "screen":
                     break;
                 default:
-                    error = $"? unknown command: {verb} (tap, longpress, type, scroll, refresh, back, sleep, wake, wait, screen, quit)";
+                    error = $"? unknown command: {verb} (tap, longpress, doubletap, type, scroll, refresh, back, sleep, wake, wait, screen, quit)";
                     break;
             }
             Settle();
@@ -114,6 +115,8 @@ namespace Brarito.Device
                     Display.Tap(element);
                 else if (verb == "longpress")
                     Display.LongPress(element);
+                else if (verb == "doubletap")
+                    Display.DoubleTap(element);
                 else if (verb == "scroll")
                     Display.ScrollToEnd(element);
                 else
@@ -125,7 +128,7 @@ namespace Brarito.Device
         void Settle()
         {
             if (!Terminated)
-                loop.RunUntilIdle(SettleLimit);
+                loop.RunUntilIdle(SettleLimit, () => chooser != null);
         }
 
         void OnToastShown(string text) => sawToast = true;

@@ -17,7 +17,7 @@ namespace Android.App
         public ConfigChanges ConfigurationChanges { get; set; }
     }
 
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     public class Activity : Context
     {
@@ -43,10 +43,21 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityRequested?.Invoke(this, intent, requestCode);
 
         internal void Create(Bundle state) => OnCreate(state);
-        internal void Start() => OnStart();
+        internal void Start()
+        {
+            OnStart();
+            SurfaceChanged?.Invoke(true);
+        }
         internal void Resume() => OnResume();
         internal void Pause() => OnPause();
-        internal void Stop() => OnStop();
+        internal void Stop()
+        {
+            OnStop();
+            SurfaceChanged?.Invoke(false);
+        }
+
+        /// <summary>Stand-in hook: the window's surfaces go (false) when the activity stops and come back (true) when it starts.</summary>
+        internal event Action<bool> SurfaceChanged;
         internal void SendResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
 

@@ -42,16 +42,16 @@ namespace Android.Content.PM
         SmallestScreenSize = 0x800
     }
 
-    public enum Permission { Denied = -1, Granted = 0 }
+    public enum Permission { }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, UserLandscape = 11, UserPortrait = 12 }
+    public enum ScreenOrientation { Unspecified = -1, User = 2, UserLandscape = 11 }
 }
 
 namespace Android.OS
 {
     public sealed class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { Lollipop = 21, LollipopMr1 = 22, M = 23, N = 24, NMr1 = 25, O = 26, OMr1 = 27, P = 28, Q = 29, R = 30 }
+    public enum BuildVersionCodes { R = 30 }
 
     public static class Build
     {
@@ -64,18 +64,12 @@ namespace Android.OS
 
     public static class Process
     {
-        /// <summary>Stand-in hook: set when the app killed its own process; the device ends on ProcessKilled.</summary>
+        /// <summary>Stand-in hook: set when the app killed its own process; the device ends on it.</summary>
         public static bool Killed { get; set; }
-
-        public static event Action ProcessKilled;
 
         public static int MyPid() => System.Diagnostics.Process.GetCurrentProcess().Id;
 
-        public static void KillProcess(int pid)
-        {
-            Killed = true;
-            ProcessKilled?.Invoke();
-        }
+        public static void KillProcess(int pid) => Killed = true;
     }
 }
 

@@ -96,7 +96,11 @@ namespace Android.Widget
         bool startWhenPrepared;
         int seekWhenPrepared;
 
-        public VideoView(Context context) : base(context) { }
+        public VideoView(Context context) : base(context)
+        {
+            if (context is App.Activity activity)
+                activity.SurfaceChanged += OnSurfaceChanged;
+        }
 
         /// <summary>Raised on the main thread with the MediaPlayer as sender once the media's length is read.</summary>
         public event EventHandler Prepared;
@@ -106,18 +110,14 @@ namespace Android.Widget
         public int Duration => player?.Duration ?? 0;
         public bool IsPlaying => player?.IsPlaying ?? false;
 
-        /// <summary>Stand-in record: the media address last set.</summary>
-        public string Source { get; private set; }
-
         public void SetVideoPath(string path) => SetVideoURI(Net.Uri.Parse(path));
 
         public void SetVideoURI(Net.Uri uri)
         {
-            Source = uri.ToString();
             player = null;
             seekWhenPrepared = 0;
             var main = SynchronizationContext.Current ?? new SynchronizationContext();
-            var source = Source;
+            var source = uri.ToString();
             var current = request = new object();
             Task.Run(() => ReadDuration(source)).ContinueWith(read => main.Post(_ =>
             {
@@ -163,8 +163,16 @@ namespace Android.Widget
         {
             player = null;
             request = null;
-            Source = null;
             startWhenPrepared = false;
+        }
+
+        // As on Android: playback pauses when the surface goes; when it comes back the media is prepared again where it was.
+        void OnSurfaceChanged(bool available)
+        {
+            if (!available)
+                Pause();
+            else if (player != null)
+                Prepared?.Invoke(player, EventArgs.Empty);
         }
 
         static async Task<int> ReadDuration(string source)

@@ -6,13 +6,11 @@ using Android.Graphics.Drawables;
 
 namespace Android.Views
 {
-    public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
+    public enum StatusBarVisibility { Visible = 0 }
 
     [Flags]
     public enum SystemUiFlags
     {
-        Visible = 0,
-        LowProfile = 0x1,
         HideNavigation = 0x2,
         Fullscreen = 0x4,
         ImmersiveSticky = 0x1000,
@@ -40,7 +38,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {

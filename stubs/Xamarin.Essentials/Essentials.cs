@@ -65,7 +65,7 @@ namespace Xamarin.Essentials
         }
     }
 
-    public enum NetworkAccess { Unknown = 0, None = 1, Local = 2, ConstrainedInternet = 3, Internet = 4 }
+    public enum NetworkAccess { None = 1, Internet = 4 }
 
     public static class Connectivity
     {
@@ -75,7 +75,7 @@ namespace Xamarin.Essentials
                 ? NetworkAccess.Internet : NetworkAccess.None;
     }
 
-    public readonly struct DevicePlatform : IEquatable<DevicePlatform>
+    public readonly struct DevicePlatform
     {
         readonly string name;
 
@@ -86,7 +86,6 @@ namespace Xamarin.Essentials
         public bool Equals(DevicePlatform other) => name == other.name;
         public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
-        public override string ToString() => name ?? "";
         public static bool operator ==(DevicePlatform left, DevicePlatform right) => left.Equals(right);
         public static bool operator !=(DevicePlatform left, DevicePlatform right) => !left.Equals(right);
     }
@@ -96,19 +95,16 @@ namespace Xamarin.Essentials
         public static DevicePlatform Platform => DevicePlatform.Android;
     }
 
-    public enum BrowserLaunchMode { SystemPreferred = 0, External = 1 }
+    public enum BrowserLaunchMode { External = 1 }
 
     public static class Browser
     {
-        /// <summary>Stand-in hook: the device shows the address; LastOpened keeps the last one.</summary>
-        public static event Action<Uri> Opened;
-
+        /// <summary>Stand-in record: the last address the app asked to open.</summary>
         public static Uri LastOpened { get; private set; }
 
         public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode)
         {
             LastOpened = uri;
-            Opened?.Invoke(uri);
             return Task.CompletedTask;
         }
     }

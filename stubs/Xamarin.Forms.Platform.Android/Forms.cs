@@ -21,8 +21,6 @@ namespace Xamarin.Forms
 
         public static Context Context { get; private set; }
 
-        public static bool IsInitialized { get; private set; }
-
         // Called once per activity; a new activity in the same process gets a fresh loop on the calling thread.
         public static void Init(Context activity, Bundle bundle)
         {
@@ -35,7 +33,6 @@ namespace Xamarin.Forms
             if (!resourcesRegistered)
                 DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             resourcesRegistered = true;
-            IsInitialized = true;
         }
 
         sealed class SystemResources : ISystemResourcesProvider

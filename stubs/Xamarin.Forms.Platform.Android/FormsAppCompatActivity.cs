@@ -116,11 +116,27 @@ namespace Xamarin.Forms.Platform.Android
                 foreach (var element in Screen.Elements(root, false))
                     if (!rendered.TryGetValue(element, out _))
                     {
-                        rendered.Add(element, null);
-                        if (RendererFor(element.GetType()) is Type handler)
-                            ((IVisualElementRenderer)Activator.CreateInstance(handler, (Context)this)).SetElement((VisualElement)element);
+                        var renderer = RendererFor(element.GetType()) is Type handler ? (IVisualElementRenderer)Activator.CreateInstance(handler, (Context)this) : null;
+                        rendered.Add(element, renderer);
+                        renderer?.SetElement((VisualElement)element);
                     }
+            // An element that has left the app (its page popped, its popup closed) loses its renderer, as the platform disposes it.
+            foreach (var entry in ((IEnumerable<KeyValuePair<Element, object>>)rendered).ToList())
+                if (entry.Value is IDisposable renderer && !InApp(entry.Key))
+                {
+                    rendered.AddOrUpdate(entry.Key, null);
+                    renderer.Dispose();
+                }
         }
+
+        static bool InApp(Element element)
+        {
+            while (element != null && !(element is Application))
+                element = element.Parent;
+            return element != null;
+        }
+
+        internal IVisualElementRenderer RendererOf(Element element) => rendered.TryGetValue(element, out var renderer) ? renderer as IVisualElementRenderer : null;
 
         internal IEnumerable<Element> Roots()
         {
@@ -150,5 +166,11 @@ namespace Xamarin.Forms.Platform.Android
                     return handler;
             return null;
         }
+    }
+
+    /// <summary>As the real platform's: the renderer made for an element on screen.</summary>
+    public static class Platform
+    {
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => FormsAppCompatActivity.Current?.RendererOf(element);
     }
 }

@@ -9,7 +9,8 @@ namespace Xamarin.Forms.Platform.Android
     {
         readonly object gate = new object();
         readonly Queue<(SendOrPostCallback callback, object state)> queue = new Queue<(SendOrPostCallback, object)>();
-        readonly List<(DateTime due, TimeSpan interval, Func<bool> callback)> timers = new List<(DateTime, TimeSpan, Func<bool>)>();
+        // since: when a recurring timer was first started.
+        readonly List<(DateTime due, TimeSpan interval, Func<bool> callback, DateTime since)> timers = new List<(DateTime, TimeSpan, Func<bool>, DateTime)>();
         readonly AutoResetEvent signal = new AutoResetEvent(false);
         int pendingAsyncVoids;
         DateTime lastWork = DateTime.UtcNow;
@@ -31,8 +32,6 @@ namespace Xamarin.Forms.Platform.Android
             return Current;
         }
 
-        public override SynchronizationContext CreateCopy() => this;
-
         public override void Post(SendOrPostCallback d, object state)
         {
             lock (gate)
@@ -40,27 +39,17 @@ namespace Xamarin.Forms.Platform.Android
             signal.Set();
         }
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Thread.CurrentThread == Thread)
-            {
-                d(state);
-                return;
-            }
-            using var done = new ManualResetEventSlim();
-            Post(s => { try { d(s); } finally { done.Set(); } }, state);
-            done.Wait();
-        }
-
         // async void methods started on this thread (event handlers, command lambdas) are counted until they finish.
         public override void OperationStarted() => Interlocked.Increment(ref pendingAsyncVoids);
 
         public override void OperationCompleted() => Interlocked.Decrement(ref pendingAsyncVoids);
 
-        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => StartTimer(interval, callback, DateTime.UtcNow);
+
+        void StartTimer(TimeSpan interval, Func<bool> callback, DateTime since)
         {
             lock (gate)
-                timers.Add((DateTime.UtcNow + interval, interval, callback));
+                timers.Add((DateTime.UtcNow + interval, interval, callback, since));
             signal.Set();
         }
 
@@ -75,28 +64,33 @@ namespace Xamarin.Forms.Platform.Android
         public void RunFor(TimeSpan time) => RunUntil(() => false, time);
 
         // Idle: nothing posted, no timer due within 0.3 s and no work for 0.1 s (1.5 s while an async handler still runs).
-        public void RunUntilIdle(TimeSpan max)
+        // A recurring timer (a status poll) is waited for only in its first second; one faster than the quiet time
+        // (an animation's ticker) keeps the loop busy all along, as its runs count as work.
+        public void RunUntilIdle(TimeSpan max, Func<bool> waitsOnlyForAnother = null)
         {
             var deadline = DateTime.UtcNow + max;
             while (DateTime.UtcNow < deadline)
             {
                 if (RunOne())
                     continue;
+                // Another screen on top (the account chooser): the app's polls for its answer are not work to wait out.
+                if (waitsOnlyForAnother?.Invoke() == true)
+                    return;
                 var now = DateTime.UtcNow;
                 var quiet = TimeSpan.FromSeconds(Volatile.Read(ref pendingAsyncVoids) > 0 ? 1.5 : 0.1);
-                if (NextDue() > now + TimeSpan.FromSeconds(0.3) && now - lastWork >= quiet)
+                if (NextDue(false) > now + TimeSpan.FromSeconds(0.3) && now - lastWork >= quiet)
                     return;
                 Wait(deadline);
             }
         }
 
-        DateTime NextDue()
+        DateTime NextDue(bool withOld = true)
         {
             lock (gate)
             {
                 var next = DateTime.MaxValue;
                 foreach (var timer in timers)
-                    if (timer.due < next)
+                    if (timer.due < next && (withOld || DateTime.UtcNow - timer.since < TimeSpan.FromSeconds(1)))
                         next = timer.due;
                 return next;
             }
@@ -120,6 +114,7 @@ namespace Xamarin.Forms.Platform.Android
             (SendOrPostCallback callback, object state) work = default;
             Func<bool> timer = null;
             TimeSpan interval = default;
+            DateTime since = default;
             lock (gate)
             {
                 if (queue.Count > 0)
@@ -130,7 +125,7 @@ namespace Xamarin.Forms.Platform.Android
                     var index = timers.FindIndex(t => t.due <= now);
                     if (index >= 0)
                     {
-                        (_, interval, timer) = timers[index];
+                        (_, interval, timer, since) = timers[index];
                         timers.RemoveAt(index);
                     }
                 }
@@ -140,7 +135,7 @@ namespace Xamarin.Forms.Platform.Android
             else if (timer != null)
             {
                 if (timer())
-                    StartTimer(interval, timer);
+                    StartTimer(interval, timer, since);
             }
             else if (dirty && Frame != null)
             {

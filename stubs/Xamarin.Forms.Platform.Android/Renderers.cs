@@ -12,8 +12,6 @@ namespace Xamarin.Forms
     public sealed class ExportRendererAttribute : HandlerAttribute
     {
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
-
-        public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals) { }
     }
 }
 
@@ -23,7 +21,6 @@ namespace Xamarin.Forms.Platform.Android
     public interface IVisualElementRenderer
     {
         void SetElement(VisualElement element);
-        global::Android.Views.View View { get; }
     }
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
@@ -50,11 +47,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public TElement Element { get; private set; }
 
-        public global::Android.Views.View View => this;
-
-        public event EventHandler<ElementChangedEventArgs<TElement>> ElementChanged;
-        public event EventHandler<PropertyChangedEventArgs> ElementPropertyChanged;
-
         void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
         public void SetElement(TElement element)
@@ -68,9 +60,9 @@ namespace Xamarin.Forms.Platform.Android
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
         }
 
-        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) => ElementChanged?.Invoke(this, e);
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
 
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) => ElementPropertyChanged?.Invoke(this, e);
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
 
         protected override void Dispose(bool disposing)
         {
@@ -148,11 +140,6 @@ namespace Xamarin.Forms.Platform.Android.FastRenderers
 
         protected Frame Element { get; set; }
 
-        public global::Android.Views.View View => this;
-
-        public event EventHandler<ElementChangedEventArgs<Frame>> ElementChanged;
-        public event EventHandler<PropertyChangedEventArgs> ElementPropertyChanged;
-
         void IVisualElementRenderer.SetElement(VisualElement element)
         {
             var oldElement = Element;
@@ -168,10 +155,9 @@ namespace Xamarin.Forms.Platform.Android.FastRenderers
         {
             if (e.NewElement != null && !(Background is GradientDrawable))
                 Background = new GradientDrawable();
-            ElementChanged?.Invoke(this, e);
         }
 
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) => ElementPropertyChanged?.Invoke(this, e);
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
     }
 }
 

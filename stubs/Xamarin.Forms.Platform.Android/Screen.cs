@@ -77,6 +77,13 @@ namespace Xamarin.Forms.Platform.Android
             Run(TouchEffect(element, "Command"), TouchEffect(element, "CommandParameter"));
         }
 
+        // Two quick taps: the recognizers that need two.
+        public static void DoubleTap(Element element)
+        {
+            foreach (var tap in TapGestures(element, 2))
+                tap.SendTapped(Ancestors(element).OfType<View>().FirstOrDefault());
+        }
+
         public static void LongPress(Element element) =>
             Run(TouchEffect(element, "LongPressCommand"), TouchEffect(element, "LongPressCommandParameter"));
 
@@ -296,12 +303,12 @@ namespace Xamarin.Forms.Platform.Android
                 return cell.Parent is ListView list && list.SelectionMode != ListViewSelectionMode.None;
             return element is Button || element is InputView || element is CheckBox || element is Slider || element is ItemsView
                 || element.Parent is SelectableItemsView items && items.SelectionMode != SelectionMode.None
-                || TapGestures(element).Any()
+                || TapGestures(element).Any() || TapGestures(element, 2).Any()
                 || TouchEffect(element, "Command") != null || TouchEffect(element, "LongPressCommand") != null;
         }
 
-        static IEnumerable<TapGestureRecognizer> TapGestures(Element element) =>
-            (element as IGestureRecognizers)?.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1)
+        static IEnumerable<TapGestureRecognizer> TapGestures(Element element, int taps = 1) =>
+            (element as IGestureRecognizers)?.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => Math.Max(1, t.NumberOfTapsRequired) == taps)
             ?? Enumerable.Empty<TapGestureRecognizer>();
 
         // Xamarin.CommunityToolkit's TouchEffect attached properties, once that assembly is loaded.

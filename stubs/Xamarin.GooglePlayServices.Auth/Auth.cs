@@ -1,9 +1,5 @@
 // Stand-in for Xamarin.GooglePlayServices.Auth: the Google sign-in calls Brarito's Droid head makes. The account
 // chooser is a screen of the device: it answers the sign-in intent with the e-mail and name the person typed.
-using System;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Android.Content;
 using Android.Gms.Auth.Api.SignIn;
 using Android.Gms.Common.Apis;
@@ -41,13 +37,10 @@ namespace Android.Gms.Auth.Api.SignIn
         {
             Email = email;
             DisplayName = displayName;
-            // A stable id per e-mail, as Google gives one account id per account.
-            Id = string.Concat(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(email.ToLowerInvariant())).Take(10).Select(b => (b % 100).ToString("00")));
         }
 
         public string Email { get; }
         public string DisplayName { get; }
-        public string Id { get; }
     }
 
     public sealed class GoogleSignInResult

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using Brarito.Device;
 using Brarito.Server;
+using Brarito.Shared;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -135,16 +136,22 @@ namespace Brarito.Tests
         // SQLite connections of the app stay open for the whole process, so every phone started in
         // this process keeps one data folder.
         static readonly string inProcessData = Directory.CreateTempSubdirectory("brarito-inprocess-").FullName;
+        static bool inProcessStarted;
 
         /// <summary>
         /// A phone in this test process, for tests that look inside the app; the server address is
         /// the given one, or one where nothing listens.
         /// </summary>
-        public static Phone StartInProcess(string serverAddress = null)
+        public static Phone StartInProcess(string serverAddress = null, Action beforeStart = null)
         {
+            // A user another test signed in here holds another server's token.
+            if (inProcessStarted)
+                DatabaseManager.CurrentUser.DeleteAll();
+            inProcessStarted = true;
             var phone = new Phone(inProcessData);
             FileSystem.AppDataDirectory = inProcessData;
             Preferences.Set("ServerAddress", serverAddress ?? ClosedAddress());
+            beforeStart?.Invoke();
             phone.Start();
             return phone;
         }

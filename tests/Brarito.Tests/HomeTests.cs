@@ -167,9 +167,7 @@ namespace Brarito.Tests
             using var phone = AppRun.StartInProcess();
             phone.Screen();
             var frame = PopupNavigation.Instance.PopupStack.Append<Element>(Application.Current.MainPage).SelectMany(Tree).OfType<CustomFrame>().First();
-            // The renderer listens to its element; that is the way from the element to it.
-            var listeners = (Delegate)typeof(BindableObject).GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frame);
-            var drawable = (GradientDrawable)listeners.GetInvocationList().Select(d => d.Target).OfType<CustomFrameRenderer>().Single().Background;
+            var drawable = (GradientDrawable)((CustomFrameRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(frame)).Background;
 
             Assert.Equal(Clockwise(frame.CornerRadius), drawable.CornerRadii);
             frame.CornerRadius = new CornerRadius(1, 2, 3, 4);

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 
@@ -18,10 +17,6 @@ namespace Rg.Plugins.Popup.Services
     {
         readonly List<PopupPage> popupStack = new List<PopupPage>();
 
-        public event EventHandler<PopupNavigationEventArgs> Pushed;
-
-        public event EventHandler<PopupNavigationEventArgs> Popped;
-
         public IReadOnlyList<PopupPage> PopupStack => popupStack;
 
         public Task PushAsync(PopupPage page, bool animate = true)
@@ -35,16 +30,7 @@ namespace Rg.Plugins.Popup.Services
                 // Under the Application, DynamicResource/StaticResource and Application.Current reach the page.
                 page.Parent = Application.Current;
                 page.SendAppearing();
-                Pushed?.Invoke(this, new PopupNavigationEventArgs(page, animate));
             });
-        }
-
-        public Task PopAsync(bool animate = true)
-        {
-            if (popupStack.Count == 0)
-                throw new IndexOutOfRangeException("No Page in PopupStack");
-
-            return RemovePageAsync(popupStack.Last(), animate);
         }
 
         public Task PopAllAsync(bool animate = true)
@@ -61,7 +47,6 @@ namespace Rg.Plugins.Popup.Services
             {
                 page.SendDisappearing();
                 page.Parent = null;
-                Popped?.Invoke(this, new PopupNavigationEventArgs(page, animate));
             });
         }
 

@@ -22,11 +22,7 @@ namespace Xamarin.CommunityToolkit.Effects
         public static readonly BindableProperty LongPressDurationProperty =
             BindableProperty.CreateAttached("LongPressDuration", typeof(int), typeof(TouchEffect), 500);
 
-        public static ICommand GetCommand(BindableObject bindable) => (ICommand)bindable.GetValue(CommandProperty);
-
         public static object GetCommandParameter(BindableObject bindable) => bindable.GetValue(CommandParameterProperty);
-
-        public static ICommand GetLongPressCommand(BindableObject bindable) => (ICommand)bindable.GetValue(LongPressCommandProperty);
 
         public static object GetLongPressCommandParameter(BindableObject bindable) => bindable.GetValue(LongPressCommandParameterProperty);
 

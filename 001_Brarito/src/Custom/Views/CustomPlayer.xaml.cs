@@ -30,7 +30,7 @@ namespace Brarito.Custom.Views
         public static readonly BindableProperty SourceTypeProperty = BindableProperty.Create(nameof(SourceType), typeof(SourceType), typeof(CustomPlayer));
 
         private static readonly TimeSpan seekStep = TimeSpan.FromSeconds(10);
-        private static readonly TimeSpan saveStep = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan saveStep = TimeSpan.FromSeconds(1);
 
         private TimeSpan startTime;
         private TimeSpan savedTime;
@@ -196,7 +196,7 @@ namespace Brarito.Custom.Views
             else if (e.PropertyName == nameof(VideoPlayer.Duration))
             {
                 time.Text = $"{player.Position:hh\\:mm\\:ss} / {player.Duration:hh\\:mm\\:ss}";
-                // Progress is stored every few seconds of playing, so whenever the page closes it
+                // Progress is stored every second of playing, so whenever the page closes it
                 // finds it there.
                 if (player.Status == VideoStatus.Playing && (player.Position - savedTime).Duration() >= saveStep)
                     Save(Content, savedTime = player.Position);

@@ -43,7 +43,7 @@ namespace Brarito.Custom.Views
 
                 // A null result is treated as a store connection failure. The busy flag is cleared
                 // and the loading popup closed so a later tap can retry, while the state stays
-                // Unknown.
+                // Nothing.
                 if (purchases == null)
                 {
                     IsBusy = false;
