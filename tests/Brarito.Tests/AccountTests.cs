@@ -126,6 +126,16 @@ namespace Brarito.Tests
         }
 
         [Fact]
+        public void TheAccountWarningIsHiddenForGood()
+        {
+            using var run = Start();
+            SignIn(run.Do);
+            Assert.Contains("Tekrar gösterme", run.Do("tap (img_settings)"));
+            Assert.DoesNotContain("Tekrar gösterme", run.Do("tap Tekrar gösterme"));
+            Assert.Equal("False", run.GetPreference("IsShowWarning"));
+        }
+
+        [Fact]
         public void ATooShortNicknameIsRefused()
         {
             using var run = Start();

@@ -173,9 +173,12 @@ namespace Brarito.Tests
             using var run = Start();
             OpenComments(run);
             run.Do("tap Zeynep");
-            Assert.Contains("Okul Sonrası Kulübü", run.Screen);
             Assert.Contains("Henüz herhangi bir izlenen anime yok.", run.Screen);
+            // Four favourites: the profile shows three, "Tümünü gör" all of them.
+            Assert.DoesNotContain("Okul Sonrası Kulübü", run.Screen);
+            Assert.Contains("Okul Sonrası Kulübü", run.Do("tap Tümünü gör"));
 
+            Tap(run, "(img_back)");
             Tap(run, "(img_back)");
             run.Do("tap Mehmet");
             Assert.Contains("Bu kullanıcı listelerini gizlemiş.", run.Screen);

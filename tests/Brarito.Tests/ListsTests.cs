@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Brarito.Device;
 using Brarito.Server;
@@ -73,9 +74,10 @@ namespace Brarito.Tests
             using var run = Home();
             run.Do("tap (img_forward)");
             InOrder(run.Screen, "Yeni eklenen bölümler", "Okul Sonrası Kulübü", "Gökyüzü Muhafızları");
-            run.Do("back");
+            var home = run.Do("back");
 
-            run.Do("tap 12");
+            // The "›" of the popular row.
+            run.Do("tap " + Regex.Match(home.Substring(home.IndexOf("Popüler olanlar")), @"\[(\d+)\] \(img_forward\)").Groups[1].Value);
             InOrder(run.Screen, "Popüler olanlar", "Demir Şehir", "Gökyüzü Muhafızları", "Okul Sonrası Kulübü");
             Assert.Contains("Aksiyon, Dram", run.Screen);
             Assert.Contains("Demir Şehir", run.Do("tap Demir Şehir"));
