@@ -113,7 +113,7 @@ namespace Xamarin.Forms.Platform.Android
         internal void Frame()
         {
             foreach (var root in Roots())
-                foreach (var element in Screen.Elements(root, false))
+                foreach (var element in Screen.Elements(root))
                     if (!rendered.TryGetValue(element, out _))
                     {
                         var renderer = RendererFor(element.GetType()) is Type handler ? (IVisualElementRenderer)Activator.CreateInstance(handler, (Context)this) : null;
@@ -129,12 +129,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
         }
 
-        static bool InApp(Element element)
-        {
-            while (element != null && !(element is Application))
-                element = element.Parent;
-            return element != null;
-        }
+        static bool InApp(Element element) => Screen.Ancestors(element).Any(e => e is Application);
 
         internal IVisualElementRenderer RendererOf(Element element) => rendered.TryGetValue(element, out var renderer) ? renderer as IVisualElementRenderer : null;
 

@@ -134,14 +134,12 @@ namespace Xamarin.Forms.Platform.Android
                 refresh.IsRefreshing = true;
         }
 
-        // Every element of the tree under root, items included; with visibleOnly, hidden subtrees are left out.
-        internal static IEnumerable<Element> Elements(Element root, bool visibleOnly)
+        // Every element of the tree under root, items included.
+        internal static IEnumerable<Element> Elements(Element root)
         {
-            if (visibleOnly && root is VisualElement visual && !visual.IsVisible)
-                yield break;
             yield return root;
             foreach (var child in Children(root))
-                foreach (var element in Elements(child, visibleOnly))
+                foreach (var element in Elements(child))
                     yield return element;
         }
 
@@ -324,7 +322,7 @@ namespace Xamarin.Forms.Platform.Android
                 c.Execute(parameter);
         }
 
-        static IEnumerable<Element> Ancestors(Element element)
+        internal static IEnumerable<Element> Ancestors(Element element)
         {
             for (; element != null; element = element.Parent)
                 yield return element;

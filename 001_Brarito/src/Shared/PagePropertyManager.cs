@@ -8,6 +8,12 @@ namespace Brarito.Shared
 {
     public static class PagePropertyManager
     {
+        #region Fields
+
+        private static DownloadPopup activeDownload;
+
+        #endregion Fields
+
         #region Properties
 
         /// <summary>
@@ -21,7 +27,10 @@ namespace Brarito.Shared
         /// The last VideoPlayer created; it sets itself here.
         /// </summary>
         public static VideoPlayer ActivePlayer { get; set; }
-        public static DownloadPopup ActiveDownload { get; set; }
+        /// <summary>
+        /// One DownloadPopup keeps the download queue for the whole app; it is made when first asked for.
+        /// </summary>
+        public static DownloadPopup ActiveDownload => activeDownload ??= new DownloadPopup();
         public static Shell Current => Shell.Current;
 
         #endregion Properties

@@ -235,7 +235,6 @@ namespace Brarito.Custom.Views
 
         private void Download_ClickTapped(object data)
         {
-            PagePropertyManager.ActiveDownload ??= new DownloadPopup();
             PagePropertyManager.ActiveDownload.AddRequest(Anime, Content);
             NavigationManager.PopupNavigate(PagePropertyManager.ActiveDownload);
         }

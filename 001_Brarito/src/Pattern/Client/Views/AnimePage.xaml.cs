@@ -91,12 +91,8 @@ namespace Brarito.Pattern.Client.Views
             NavigationManager.PageNavigate("PlayerPage", $"{SourceType.Uri},{anime.Id},{((Content)((View)sender).BindingContext).Id}");
         }
 
-        /// <summary>
-        /// One DownloadPopup keeps the queue for the whole app.
-        /// </summary>
         private void Download_ClickTapped(object data)
         {
-            PagePropertyManager.ActiveDownload ??= new DownloadPopup();
             PagePropertyManager.ActiveDownload.AddRequest(anime, (Content)data);
             NavigationManager.PopupNavigate(PagePropertyManager.ActiveDownload);
         }
