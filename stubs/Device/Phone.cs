@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using Android.App;
 using Android.Content;
+using Android.Content.PM;
 using Android.Gms.Auth.Api.SignIn;
 using Android.Widget;
 using Rg.Plugins.Popup.Services;
@@ -125,10 +126,16 @@ namespace Brarito.Device
             return null;
         }
 
+        // As Android does, the page in front and the popups above it are laid out at the screen's size once the app has settled.
         void Settle()
         {
-            if (!Terminated)
-                loop.RunUntilIdle(SettleLimit, () => chooser != null);
+            if (Terminated)
+                return;
+            loop.RunUntilIdle(SettleLimit, () => chooser != null);
+            var bounds = activity.RequestedOrientation == ScreenOrientation.UserLandscape ? new Rectangle(0, 0, 640, 360) : new Rectangle(0, 0, 360, 640);
+            foreach (var page in new[] { Shell.Current?.CurrentPage ?? Application.Current?.MainPage }.Concat(PopupNavigation.Instance.PopupStack))
+                page?.Layout(bounds);
+            loop.RunUntilIdle(SettleLimit, () => chooser != null);
         }
 
         void OnToastShown(string text) => sawToast = true;

@@ -37,7 +37,7 @@ namespace Brarito.Tests
             using var run = new AppRun(beforeStart: NotFirstOpen);
             OpenAnime(run, "anime_1");
             run.Do("tap 1. Bölüm");
-            run.Do("wait 1");
+            Assert.Contains("| UserLandscape |", run.Do("wait 1"));
             // Three double taps on the right edge seek to the end of the 30 s episode (the position
             // the player reads comes with its next poll).
             for (var i = 0; i < 3; i++)
@@ -46,7 +46,9 @@ namespace Brarito.Tests
                 run.Do("wait 0.5");
             }
             Assert.Contains("00:00:30 / 00:00:30", run.Screen);
-            Assert.Contains("(img_watched_fill)", run.Do("back"));
+            var anime = run.Do("back");
+            Assert.Contains("(img_watched_fill)", anime);
+            Assert.Contains("| User |", anime);
             var home = run.Do("back");
             Assert.Contains("Son izlediklerim", home);
             Assert.Matches(@"Son izlediklerim\r?\n.*\r?\n.*\r?\n\s*\[\d+\] \(anime_1\)\r?\n\s*1\. Sezon 1\. Bölüm", home);
@@ -87,13 +89,21 @@ namespace Brarito.Tests
             run.Do("tap 5");
             Assert.Contains("İndirildi", run.Do("wait 1"));
             run.Do("tap Gizle");
+            // A second download of the episode replaces the first.
+            run.Do("tap 5");
+            run.Do("wait 1");
+            run.Do("tap Gizle");
             run.Do("back");
             run.Server.Stop();
             run.Do("tap (img_menu)");
-            run.Do("tap İndirilenler");
+            Assert.Single(Regex.Matches(run.Do("tap İndirilenler"), "1. Bölüm"));
             var player = run.Do("tap 1. Bölüm");
             Assert.DoesNotContain("İndir\n", player.Replace("\r", ""));
             Assert.Matches(@"00:00:0[1-9] / 00:00:30", run.Do("wait 1.5"));
+            run.Do("back");
+            run.Do("tap (img_trash)");
+            Assert.Contains("Herhangi bir içerik bulunamadı!", run.Do("tap Sil"));
+            Assert.False(File.Exists(Path.Combine(run.DataDirectory, "downloads", "1", "101.mp4")));
         }
 
         [Fact]
@@ -144,7 +154,7 @@ namespace Brarito.Tests
             run.Do("type 1 ayse@example.com");
             run.Do("type 2 Ayşe");
             run.Do("tap Devam");
-            run.Do("tap Rapor");
+            Assert.Contains("0/100", run.Do("tap Rapor"));
             run.Do("type 1 Ses yok");
             Assert.Contains("Rapor gönderildi", run.Do("tap Onayla"));
             var report = Assert.Single(run.Server.Store.Reports);
@@ -163,6 +173,15 @@ namespace Brarito.Tests
             var awake = run.Do("wait 1.5");
             Assert.Contains("Duraklat", awake);
             Assert.True(Position(awake) > asleep);
+
+            // One the user paused stays paused.
+            run.Do("tap Duraklat");
+            var paused = Position(run.Do("wait 0.5"));
+            run.Do("sleep");
+            run.Do("wake");
+            var still = run.Do("wait 1.5");
+            Assert.Contains("Oynat", still);
+            Assert.Equal(paused, Position(still));
         }
 
         [Fact]

@@ -35,6 +35,8 @@ namespace Brarito.Custom.Views
         private TimeSpan startTime;
         private TimeSpan savedTime;
         private bool isEnded;
+        // Paused by the user: a Ready after the app comes back does not start it again.
+        private bool isPaused;
         private bool isFullScreen;
 
         #endregion Fields
@@ -74,7 +76,7 @@ namespace Brarito.Custom.Views
         /// </summary>
         private void Open()
         {
-            isEnded = false;
+            isEnded = isPaused = false;
             title.Text = Anime.Title;
             episode.Text = EpisodeText;
             download.IsVisible = SourceType == SourceType.Uri;
@@ -187,7 +189,8 @@ namespace Brarito.Custom.Views
                     if (startTime.Ticks > 0)
                         player.SeekTo(startTime);
                     startTime = TimeSpan.Zero;
-                    player.Play();
+                    if (!isPaused)
+                        player.Play();
                 }
                 else if (player.Status == VideoStatus.End && !isEnded)
                     Ended();
@@ -208,6 +211,7 @@ namespace Brarito.Custom.Views
             if (player.Status == VideoStatus.Playing)
             {
                 player.Pause();
+                isPaused = true;
                 Save(Content, savedTime = player.Position);
                 return;
             }
@@ -217,6 +221,7 @@ namespace Brarito.Custom.Views
                 isEnded = false;
                 player.SeekTo(TimeSpan.Zero);
             }
+            isPaused = false;
             player.Play();
         }
 

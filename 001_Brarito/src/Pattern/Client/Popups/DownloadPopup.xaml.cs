@@ -36,6 +36,10 @@ namespace Brarito.Pattern.Client.Popups
                 // stay in the list but are not saved.
                 if (preDownload.DownloadState == DownloadState.Downloaded) 
                 {
+                    // A second download of an episode replaces the row kept for the first.
+                    var kept = CurrentClient.GetDownload(preDownload.ContentId);
+                    if (kept != null)
+                        CurrentClient.DeleteDownload(kept.Id);
                     CurrentClient.InsertDownload(new Download(preDownload.MainId, preDownload.ContentId, preDownload.Title, preDownload.ContentName, preDownload.Image, preDownload.Target));
                 }
                 // Runs after every finished, failed or cancelled item, so the queue keeps draining
