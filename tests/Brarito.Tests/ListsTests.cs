@@ -114,7 +114,8 @@ namespace Brarito.Tests
             run.Do("tap Gökyüzü Muhafızları");
             foreach (var episode in new[] { 5, 7, 11 })
             {
-                Assert.Contains("İndirildi", run.Do("tap " + episode));
+                run.Do("tap " + episode);
+                Assert.Contains("İndirildi", run.Do("wait 1"));
                 run.Do("tap Gizle");
             }
             run.Do("back");
