@@ -150,6 +150,8 @@ namespace Brarito.Tests
         public void ALockedBorderStaysLocked()
         {
             using var run = Start();
+            // A border the catalogue no longer has: the user has none, and the picker still opens.
+            run.Server.Store.Users.Single(u => u.Email == "ayse@example.com").BorderId = 99;
             SignIn(run.Do);
             run.Do("tap (img_settings)");
             Tap(run, "(img_border)");

@@ -4,13 +4,16 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.Graphics.Drawables;
+using Brarito.Custom.Views;
 using Brarito.Device;
 using Brarito.Droid.Renderers;
+using Brarito.Pattern.Client.ViewModels;
 using Brarito.Server;
 using Brarito.Shared;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Brarito.Tests
@@ -199,6 +202,19 @@ namespace Brarito.Tests
             // Mehmet's lists hold only anime 4, which nobody has written about.
             Assert.Contains("Henüz hiç yorum yok", run.Do("tap Takip edilenler"));
             Assert.Equal("Followed", run.GetPreference("FlowType"));
+
+            // A page stays in the feed it was asked for when the feed is switched before it comes;
+            // the feed still loading its first page asks for nothing; a recycled card loses its anime.
+            using var phone = AppRun.StartInProcess(run.Server.Address);
+            var flow = new FlowPageViewModel();
+            MainLoop.Current.RunUntil(() => flow.AllComments != null, TimeSpan.FromSeconds(10));
+            flow.LoadRequestCommand.Execute(null);
+            flow.IsFollowed = true;
+            flow.LoadRequestCommand.Execute(null);
+            MainLoop.Current.RunUntil(() => flow.AllComments.Count > 10 && flow.FollowedComments != null, TimeSpan.FromSeconds(10));
+            Assert.Equal(15, flow.AllComments.Count);
+            Assert.Empty(flow.FollowedComments);
+            new CustomFlowComment { Content = flow.AllComments[0].Content }.Content = null;
         }
 
         #endregion

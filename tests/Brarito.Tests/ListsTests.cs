@@ -5,11 +5,15 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Brarito.Device;
+using Brarito.Pattern.Client.Models.MainList;
+using Brarito.Pattern.Client.ViewModels;
 using Brarito.Server;
+using Brarito.Shared;
 using Newtonsoft.Json.Linq;
 using Plugin.InAppBilling;
 using SQLite;
 using Xamarin.Essentials;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Brarito.Tests
@@ -105,6 +109,17 @@ namespace Brarito.Tests
             var kept = run.Server.Store.Users.Find(u => u.Email == "ayse@example.com").LastWatcheds;
             Assert.Contains("202", kept);
             Assert.DoesNotContain("101", kept);
+
+            // Titles watched on other pages while the list waits behind them come back newest first.
+            using var phone = AppRun.StartInProcess();
+            static void Watch(int id) => DatabaseManager.CurrentUser.InsertLastWatched(new LayoutCombine(id, id, "Anime " + id, "Bölüm", "image"));
+            Watch(6);
+            var lists = new ListsPageViewModel { Query = "Son izlediklerim" };
+            MainLoop.Current.RunUntil(() => lists.Items != null, TimeSpan.FromSeconds(10));
+            Watch(7);
+            Watch(8);
+            lists.OnAppearing();
+            Assert.Equal(new[] { 8, 7, 6 }, lists.Items.Take(3).Select(t => t.MainId));
         }
 
         [Fact]

@@ -89,9 +89,13 @@ namespace Brarito.Tests
             run.Do("tap 5");
             Assert.Contains("İndirildi", run.Do("wait 1"));
             run.Do("tap Gizle");
-            // A second download of the episode replaces the first.
+            // A second download of the episode replaces the first; it comes without its length.
+            using var media = new SlowMedia(Server.Media.EpisodeSeconds, 0, false);
+            run.Server.Store.Contents.First(c => c.Id == 101).FileName = media.Address;
+            run.Do("back");
+            OpenAnime(run, "anime_1");
             run.Do("tap 5");
-            run.Do("wait 1");
+            Assert.Contains("İndirildi", run.Do("wait 1"));
             run.Do("tap Gizle");
             run.Do("back");
             run.Server.Stop();
@@ -233,6 +237,11 @@ namespace Brarito.Tests
             Assert.Equal(0f, media.RightVolume);
             player.VolumeTo(40);
             Assert.Equal(0.4f, media.LeftVolume);
+
+            // A new source releases the player: a volume asked before it is prepared waits for it.
+            player.Source = new FileVideoSource { File = ((FileVideoSource)player.Source).File };
+            player.VolumeTo(10);
+            Assert.Equal(0.4f, media.LeftVolume);
         }
 
         [Fact]
@@ -284,13 +293,19 @@ namespace Brarito.Tests
             return (player, renderer, media);
         }
 
-        /// <summary>A media host on a slow line: the header of a long episode, then a few bytes now and then.</summary>
+        /// <summary>
+        /// A media host, on a slow line unless told otherwise: the header of an episode (a long one
+        /// by default), with or without its length, then a few bytes now and then.
+        /// </summary>
         sealed class SlowMedia : IDisposable
         {
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly int seconds, pause;
+            readonly bool withLength;
 
-            public SlowMedia()
+            public SlowMedia(int seconds = 600, int pause = 100, bool withLength = true)
             {
+                (this.seconds, this.pause, this.withLength) = (seconds, pause, withLength);
                 listener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
             }
@@ -312,13 +327,14 @@ namespace Brarito.Tests
                                 {
                                     var stream = client.GetStream();
                                     stream.Read(new byte[4096], 0, 4096);
-                                    var body = Server.Media.Wav(600);
-                                    var head = System.Text.Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: audio/wav\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n");
+                                    var body = Server.Media.Wav(seconds);
+                                    var length = withLength ? $"Content-Length: {body.Length}\r\n" : "";
+                                    var head = System.Text.Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: audio/wav\r\n{length}Connection: close\r\n\r\n");
                                     stream.Write(head);
                                     for (var at = 0; at < body.Length; at += 1024)
                                     {
                                         stream.Write(body, at, Math.Min(1024, body.Length - at));
-                                        Thread.Sleep(100);
+                                        Thread.Sleep(pause);
                                     }
                                 }
                             }

@@ -57,8 +57,9 @@ namespace Brarito.Shared
                                     await fileStream.WriteAsync(buffer, 0, bytesRead);
                                     totalBytesRead += bytesRead;
                                     // Percent is a fraction from 0 to 1, not 0 to 100; for example
-                                    // 2,048 of 8,192 bytes gives 0.25.
-                                    PreDownload.Percent = (double)totalBytesRead / totalBytes.Value;
+                                    // 2,048 of 8,192 bytes gives 0.25. A body sent without its
+                                    // length counts as whole with each chunk read.
+                                    PreDownload.Percent = (double)totalBytesRead / (totalBytes ?? totalBytesRead);
                                     PreDownload.DownloadState = DownloadState.Downloading;
                                 }
                             }

@@ -165,6 +165,12 @@ namespace Brarito.Droid.Renderers
                 Element.IsDisposed = true;
 
                 Element.CheckCurrentStatus -= OnCheckCurrentStatus;
+
+                Element.PlayRequested -= OnPlayRequested;
+                Element.PauseRequested -= OnPauseRequested;
+                Element.SeekRequest -= OnSeekRequest;
+                Element.SpeedRequest -= OnSpeedRequest;
+                Element.VolumeRequest -= OnVolumeRequest;
             }
 
             base.Dispose(disposing);
@@ -193,6 +199,9 @@ namespace Brarito.Droid.Renderers
                 return;
 
             isPrepared = false;
+
+            // StopPlayback releases the player, so speed and volume wait for the next Prepared.
+            mediaPlayer = null;
 
             videoView.StopPlayback();
 

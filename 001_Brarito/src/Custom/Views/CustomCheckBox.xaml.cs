@@ -34,7 +34,7 @@ namespace Brarito.Custom.Views
                 propertyChanged: UnCheckDisabledPropertyChanged);
 
         public static readonly BindableProperty CheckedChangeCommandProperty =
-            BindableProperty.Create(nameof(CheckedChangeCommand), typeof(ICommand), typeof(CustomIconButton), default(ICommand), BindingMode.OneTime);
+            BindableProperty.Create(nameof(CheckedChangeCommand), typeof(ICommand), typeof(CustomCheckBox), default(ICommand), BindingMode.OneTime);
 
         public string Text
         {

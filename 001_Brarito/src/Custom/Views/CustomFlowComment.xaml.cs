@@ -30,11 +30,11 @@ namespace Brarito.Custom.Views
 
         /// <summary>
         /// Only SubTitle is copied into the label; later edits to it on the same object are not
-        /// shown.
+        /// shown. A Content set back to null (a recycled card) empties the label.
         /// </summary>
         private static void ContentChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            (bindable as CustomFlowComment).anime.Text = (newValue as Brarito.Pattern.Client.Models.MainList.LayoutCombine).SubTitle;
+            (bindable as CustomFlowComment).anime.Text = (newValue as Brarito.Pattern.Client.Models.MainList.LayoutCombine)?.SubTitle;
         }
 
         private static void CommentChanged(BindableObject bindable, object oldValue, object newValue)

@@ -79,10 +79,17 @@ namespace Brarito.Pattern.Client.ViewModels
             LoadRequestCommand = new Command(async (sender) => 
             {
                 // The offset is the size of the list currently shown, so paging one feed never
-                // shifts the other. That list must already have been filled by Initialize, or
-                // Count fails on null.
-                var result = await GetComments(IsFollowed ? FlowType.Followed : FlowType.All,
-                    IsFollowed ? FollowedComments.Count : AllComments.Count);
+                // shifts the other. A list that Initialize has not filled yet asks for nothing:
+                // its first page is still on its way.
+                bool followed = IsFollowed;
+                if ((followed ? FollowedComments : AllComments) == null)
+                {
+                    IsRequestCompleted = true;
+                    return;
+                }
+
+                var result = await GetComments(followed ? FlowType.Followed : FlowType.All,
+                    followed ? FollowedComments.Count : AllComments.Count);
 
                 // Null means the request failed; an empty page ends the feed.
                 if (result == null)
@@ -96,9 +103,9 @@ namespace Brarito.Pattern.Client.ViewModels
                     return;
                 }
 
-                // IsFollowed is read again after the await, so switching feeds mid-request adds
-                // the page to the newly chosen list.
-                if (IsFollowed)
+                // The feed is the one read before the await, so switching feeds mid-request still
+                // adds the page to the list it was asked for.
+                if (followed)
                 {
                     result.ForEach((t) => FollowedComments.Add(t));
                     FollowedMaxCount = FollowedComments.Count + (result.Count > 0 ? 1 : 0);

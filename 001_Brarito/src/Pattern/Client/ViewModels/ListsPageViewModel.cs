@@ -262,10 +262,10 @@ namespace Brarito.Pattern.Client.ViewModels
                             Items.Remove(t);
                     });
 
-                    // Inserting at index 0 while walking the list in descending Order leaves the
-                    // newest re-added entry last at the top. With Orders 9 and 7 missing, 9 goes
-                    // in first and 7 then sits above it.
-                    lastWatcheds.ForEach(t =>
+                    // The list is walked oldest first, so inserting each at index 0 leaves the
+                    // newest re-added entry at the top. With Orders 9 and 7 missing, 7 goes in
+                    // first and 9 then sits above it.
+                    lastWatcheds.Reverse().ForEach(t =>
                         {
                             if (Items.ToList().Find(c => c.Id == t.Id).IsNull())
                                 Items.Insert(0, t);

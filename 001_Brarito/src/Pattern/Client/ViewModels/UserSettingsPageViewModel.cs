@@ -187,8 +187,8 @@ namespace Brarito.Pattern.Client.ViewModels
             {
                 IsBusy = true;
                 // The current border is matched by image rather than Id to find the preselection;
-                // no match opens the popup with 0.
-                Border border = DatabaseManager.CurrentClient.GetBorderList().Find(t => t.Image == Border.Image);
+                // no match, or no current border, opens the popup with 0.
+                Border border = DatabaseManager.CurrentClient.GetBorderList().Find(t => t.Image == Border?.Image);
                 BorderPickPopup bpp = new BorderPickPopup(border.IsNull() ? 0 : border.Id);
                 bpp.BorderPicked += (b) =>
                 {

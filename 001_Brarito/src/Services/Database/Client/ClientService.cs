@@ -27,7 +27,7 @@ namespace Brarito.Services.Database.Client
             var options = new SQLiteConnectionString(Path.Combine(FileSystem.AppDataDirectory, "client.db3"), true, key: password);
             Connection = new SQLiteConnection(options);
             // A failure creating any table stops creation of the remaining tables, and the error
-            // only reaches ExceptionCatch.
+            // only reaches ExceptionCatch; Connection is cleared, so the next Init retries them.
             try
             {
                 Connection.CreateTable<Current>();
@@ -44,6 +44,8 @@ namespace Brarito.Services.Database.Client
             }
             catch (Exception ex)
             {
+                Connection.Dispose();
+                Connection = null;
                 ExceptionCatch.Execute(ex);
             }
         }

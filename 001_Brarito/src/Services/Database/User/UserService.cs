@@ -22,8 +22,8 @@ namespace Brarito.Services.Database.User
             // The true argument stores DateTime values as ticks.
             var options = new SQLiteConnectionString(Path.Combine(FileSystem.AppDataDirectory, "user.db3"), true, key: password);
             Connection = new SQLiteConnection(options);
-            // Table creation failures are swallowed, leaving Connection set, so a retry of Init
-            // will not recreate the tables.
+            // Table creation failures reach only ExceptionCatch; Connection is cleared, so the
+            // next Init opens it again and retries the tables.
             try
             {
                 Connection.CreateTable<UserInfo>();
@@ -35,6 +35,8 @@ namespace Brarito.Services.Database.User
             }
             catch (Exception ex)
             {
+                Connection.Dispose();
+                Connection = null;
                 ExceptionCatch.Execute(ex);
             }
         }
@@ -43,7 +45,7 @@ namespace Brarito.Services.Database.User
         public Pattern.User.Models.Continue GetContinue(int mainId) => Connection.Table<Pattern.User.Models.Continue>().Where(t => t.Id == mainId).FirstOrDefault();
         public ContinueOffline GetContinueOffline(int mainId) => Connection.Table<ContinueOffline>().Where(t => t.Id == mainId).FirstOrDefault();
         public WatchEpisode GetWatchEpisode(int episodeId) => Connection.Table<WatchEpisode>().Where(t => t.Id == episodeId).FirstOrDefault();
-        public ListsItem GetListsItem(int mainId) => Connection.Table<ListsItem>().Where(t => t.Id == mainId).FirstOrDefault();
+        public ListsItem GetListsItem(int mainId) => Connection.Table<ListsItem>().Where(t => t.MainId == mainId).FirstOrDefault();
         public List<Pattern.User.Models.Continue> GetContinueList() => Connection.Table<Pattern.User.Models.Continue>().ToList();
         public List<WatchEpisode> GetWatchEpisodeList(int mainId) => Connection.Table<WatchEpisode>().Where(t => t.MainId == mainId).ToList();
         public List<WatchEpisode> GetWatchEpisodeList() => Connection.Table<WatchEpisode>().ToList();
