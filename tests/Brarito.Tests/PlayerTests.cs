@@ -90,7 +90,7 @@ namespace Brarito.Tests
             Assert.Contains("İndirildi", run.Do("wait 1"));
             run.Do("tap Gizle");
             // A second download of the episode replaces the first; it comes without its length.
-            using var media = new SlowMedia(Server.Media.EpisodeSeconds, 0, false);
+            using var media = new SlowMedia(Server.Media.EpisodeSeconds, pause: 0, withLength: false);
             run.Server.Store.Contents.First(c => c.Id == 101).FileName = media.Address;
             run.Do("back");
             OpenAnime(run, "anime_1");

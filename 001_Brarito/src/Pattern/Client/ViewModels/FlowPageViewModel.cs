@@ -82,14 +82,14 @@ namespace Brarito.Pattern.Client.ViewModels
                 // shifts the other. A list that Initialize has not filled yet asks for nothing:
                 // its first page is still on its way.
                 bool followed = IsFollowed;
-                if ((followed ? FollowedComments : AllComments) == null)
+                ObservableCollection<Flow> comments = followed ? FollowedComments : AllComments;
+                if (comments == null)
                 {
                     IsRequestCompleted = true;
                     return;
                 }
 
-                var result = await GetComments(followed ? FlowType.Followed : FlowType.All,
-                    followed ? FollowedComments.Count : AllComments.Count);
+                var result = await GetComments(followed ? FlowType.Followed : FlowType.All, comments.Count);
 
                 // Null means the request failed; an empty page ends the feed.
                 if (result == null)
