@@ -107,8 +107,8 @@ namespace Brarito.Droid
                 // Dark status bar icons need API 23 and dark navigation bar icons need API 26.
                 // Below those levels the icons stay white, so lightColor is used instead of the
                 // light colour.
-                Window.SetStatusBarColor(Color.ParseColor((int)currentVersion < 23 ? lightColor : color)); // Marshmallow 6.0 (API >= 23) version
-                Window.SetNavigationBarColor(Color.ParseColor((int)currentVersion < 26 ? lightColor : color)); // Oreo 8.0 (API >= 26) version
+                Window.SetStatusBarColor(Color.ParseColor(currentVersion < BuildVersionCodes.M ? lightColor : color));
+                Window.SetNavigationBarColor(Color.ParseColor(currentVersion < BuildVersionCodes.O ? lightColor : color));
             }
             else {
                 Window.SetStatusBarColor(Color.ParseColor(color));

@@ -51,7 +51,7 @@ namespace Android.OS
 {
     public sealed class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { R = 30 }
+    public enum BuildVersionCodes { M = 23, O = 26, R = 30 }
 
     public static class Build
     {

@@ -205,8 +205,8 @@ namespace Brarito.Droid.Renderers
 
             videoView.StopPlayback();
 
-            Element.Position = new TimeSpan(0);
-            Element.Duration = new TimeSpan(0);
+            Element.Position = TimeSpan.Zero;
+            Element.Duration = TimeSpan.Zero;
 
 
             if (Element.Source is UriVideoSource)
@@ -256,7 +256,7 @@ namespace Brarito.Droid.Renderers
             // While the app is not awake, isPrepared is cleared and the status falls to NotReady.
             // It stays that way until the next Prepared event sets it again.
             if(!ApplicationManager.IsApplicationAwake)
-                isPrepared = ApplicationManager.IsApplicationAwake;
+                isPrepared = false;
 
             if (isPrepared)
             {
