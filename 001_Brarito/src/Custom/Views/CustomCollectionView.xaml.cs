@@ -31,14 +31,14 @@ namespace Brarito.Custom.Views
             if (ExtensionManager.IsNull(control.collection.ItemsSource)) { await Task.Delay(750); }
             else if (!control.InputLoadingDisabled) { await Task.Delay(100); }
 
-            var ItemSource = (IEnumerable<object>)newValue;
+            var newItems = (IEnumerable<object>)newValue;
             // The new source reaches the inner CollectionView only after the delay, so the spinner
             // is visible for at least 100 ms, or 750 ms when the list had no source yet.
-            control.collection.ItemsSource = ItemSource;
+            control.collection.ItemsSource = newItems;
             control.loading.IsLoading = false;
             control.collectionFrame.IsVisible = true;
             //Eventler
-            if (!ExtensionManager.IsNull(ItemSource) && ItemSource.Count() > 0)
+            if (!ExtensionManager.IsNull(newItems) && newItems.Count() > 0)
             {
                 // Handlers and the command run only for a non-null source with at least one item.
                 // An empty or null source shows only the empty-state label.
@@ -196,9 +196,9 @@ namespace Brarito.Custom.Views
         {
             // Any positive delta gives true, even one below the button threshold of 10. A delta of
             // zero gives false.
-            bool forwardForwardingIntent = e.VerticalDelta > 0 ? true : false;
-            if (ScrollChanged != null) { ScrollChanged?.Invoke(forwardForwardingIntent); }
-            if (ScrollCommand != null && ScrollCommand.CanExecute(forwardForwardingIntent)) { ScrollCommand.Execute(forwardForwardingIntent); }
+            bool isUpScrolling = e.VerticalDelta > 0;
+            if (ScrollChanged != null) { ScrollChanged?.Invoke(isUpScrolling); }
+            if (ScrollCommand != null && ScrollCommand.CanExecute(isUpScrolling)) { ScrollCommand.Execute(isUpScrolling); }
         }
 
     }

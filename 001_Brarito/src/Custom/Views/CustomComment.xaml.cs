@@ -171,16 +171,16 @@ namespace Brarito.Custom.Views
                     // would stay disabled.
                     if (DatabaseManager.CurrentUser.GetUserInfo().IsNull())
                     {
-                        var m = new MessagePopup("Brarito", $"Google ile giriş yapmak istiyor musun ?", true, false, true, "Giriş Yap", "img_login", "Sonra", "img_back");
+                        var messagePopup = new MessagePopup("Brarito", $"Google ile giriş yapmak istiyor musun ?", true, false, true, "Giriş Yap", "img_login", "Sonra", "img_back");
 
-                        m.DialogClosed += async delegate (bool isApply)
+                        messagePopup.DialogClosed += async delegate (bool isApply)
                         {
                             if (isApply)
                             {
                                 await AccountManager.UserAuth(false);
                             }
                         };
-                        NavigationManager.PopupNavigate(m);
+                        NavigationManager.PopupNavigate(messagePopup);
                         this.IsBusy = false;
                         return;
                     }
@@ -234,22 +234,22 @@ namespace Brarito.Custom.Views
 
                     if (DatabaseManager.CurrentUser.GetUserInfo().IsNull())
                     {
-                        var m = new MessagePopup("Brarito", $"Google ile giriş yapmak istiyor musun ?", true, false, true, "Giriş Yap", "img_login", "Sonra", "img_back");
+                        var messagePopup = new MessagePopup("Brarito", $"Google ile giriş yapmak istiyor musun ?", true, false, true, "Giriş Yap", "img_login", "Sonra", "img_back");
 
-                        m.DialogClosed += async delegate (bool isApply)
+                        messagePopup.DialogClosed += async delegate (bool isApply)
                         {
                             if (isApply)
                             {
                                 await AccountManager.UserAuth(false);
                             }
                         };
-                        NavigationManager.PopupNavigate(m);
+                        NavigationManager.PopupNavigate(messagePopup);
                         this.IsBusy = false;
                         return;
                     }
 
                     var popup = new LikePopup();
-                    popup.LikeChanged += (lt) =>
+                    popup.LikeChanged += (likeType) =>
                     {
                         Brarito.Pattern.User.Models.UserInfo userInfo = DatabaseManager.CurrentUser.GetUserInfo();
 
@@ -265,7 +265,7 @@ namespace Brarito.Custom.Views
 
                         Comment.LikeCount = (Comment.LikeCount.ToInt() + 1).ToString().ToReadableNumber();
                         Comment.IsLikeEmpty = Comment.LikeCount.ToInt() <= 0;
-                        AddLike(lt);
+                        AddLike(likeType);
 
                         Init(Comment);
 
@@ -317,16 +317,16 @@ namespace Brarito.Custom.Views
 
                     if (DatabaseManager.CurrentUser.GetUserInfo().IsNull())
                     {
-                        var m = new MessagePopup("Brarito", $"Google ile giriş yapmak istiyor musun ?", true, false, true, "Giriş Yap", "img_login", "Sonra", "img_back");
+                        var messagePopup = new MessagePopup("Brarito", $"Google ile giriş yapmak istiyor musun ?", true, false, true, "Giriş Yap", "img_login", "Sonra", "img_back");
 
-                        m.DialogClosed += async delegate (bool isApply)
+                        messagePopup.DialogClosed += async delegate (bool isApply)
                         {
                             if (isApply)
                             {
                                 await AccountManager.UserAuth(false);
                             }
                         };
-                        NavigationManager.PopupNavigate(m);
+                        NavigationManager.PopupNavigate(messagePopup);
                         this.IsBusy = false;
                         return;
                     }

@@ -28,7 +28,7 @@ namespace Brarito.Custom.Views
 		/// </summary>
 		private static void CommentPropertyChanged(BindableObject bindable, object oldValue, object newValue)
 		{
-			CustomCommentReply _this = (CustomCommentReply)bindable;
+			CustomCommentReply customCommentReply = (CustomCommentReply)bindable;
 
 			Comment comment = (Comment)newValue;
 
@@ -38,17 +38,17 @@ namespace Brarito.Custom.Views
 				return;
 			}
 
-			_this.profile.Avatar = comment.Avatar;
-			_this.profile.Border = comment.Border;
-			_this.nickname.Text = comment.Nickname;
-			_this.title.Text = comment.Title;
+			customCommentReply.profile.Avatar = comment.Avatar;
+			customCommentReply.profile.Border = comment.Border;
+			customCommentReply.nickname.Text = comment.Nickname;
+			customCommentReply.title.Text = comment.Title;
 			// The title label takes no space when the comment has no title.
-			_this.title.IsVisible = !comment.Title.IsNull();
-			_this.self.IsVisible = comment.IsSelf;
-			_this.Comment.Message = comment.Message;
-			_this.Comment.IsSpoiler = comment.IsSpoiler;
+			customCommentReply.title.IsVisible = !comment.Title.IsNull();
+			customCommentReply.self.IsVisible = comment.IsSelf;
+			customCommentReply.Comment.Message = comment.Message;
+			customCommentReply.Comment.IsSpoiler = comment.IsSpoiler;
 
-			_this.Init(comment);
+			customCommentReply.Init(comment);
 		}
 
 		private bool IsBusy { get; set; }
@@ -183,9 +183,9 @@ namespace Brarito.Custom.Views
 						return;
 					}
 
-					LikePopup like = new LikePopup();
+					LikePopup likePopup = new LikePopup();
 
-					like.LikeChanged += (lt) =>
+					likePopup.LikeChanged += (likeType) =>
 					{
 						UserInfo userInfo = DatabaseManager.CurrentUser.GetUserInfo();
 
@@ -203,7 +203,7 @@ namespace Brarito.Custom.Views
 						Comment.LikeCount = (Comment.LikeCount.ToInt() + 1).ToString().ToReadableNumber();
 						Comment.IsLikeEmpty = Comment.LikeCount.ToInt() <= 0;
 
-						AddLike(lt);
+						AddLike(likeType);
 
 						Init(Comment);
 
@@ -220,7 +220,7 @@ namespace Brarito.Custom.Views
 						});
 					};
 
-					NavigationManager.PopupNavigate(like);
+					NavigationManager.PopupNavigate(likePopup);
 
 					// Busy is cleared once the picker is shown, not after a reaction is chosen.
 					// The LikeChanged handler runs later, on its own.
@@ -238,11 +238,11 @@ namespace Brarito.Custom.Views
 					// The casts assume this view sits in a StackLayout inside another StackLayout,
 					// with a CollectionView two levels above that (three in the flow, where the card
 					// sits in a CustomFlowComment).
-					StackLayout rootLayout = (StackLayout)((StackLayout)Parent).Parent;
+					StackLayout replyList = (StackLayout)((StackLayout)Parent).Parent;
 
-					CollectionView rootContent = rootLayout.Parent.Parent as CollectionView ?? (CollectionView)rootLayout.Parent.Parent.Parent;
+					CollectionView comments = replyList.Parent.Parent as CollectionView ?? (CollectionView)replyList.Parent.Parent.Parent;
 
-					NavigationManager.PopupNavigate(new CommentMorePopup(this, rootContent, rootLayout, Comment));
+					NavigationManager.PopupNavigate(new CommentMorePopup(this, comments, replyList, Comment));
 
 					IsBusy = false;
 				},

@@ -181,13 +181,13 @@ namespace Brarito.Custom.Views
             // sign-in starts only when the dialog is confirmed.
             if (DatabaseManager.CurrentUser.GetUserInfo().IsNull())
             {
-                var m = new MessagePopup("Brarito","Google ile giriş yapmak istiyor musun ?",true,false,true,"Giriş Yap","img_login","Sonra","img_back");
-                m.DialogClosed += async (bool isApply) =>
+                var messagePopup = new MessagePopup("Brarito","Google ile giriş yapmak istiyor musun ?",true,false,true,"Giriş Yap","img_login","Sonra","img_back");
+                messagePopup.DialogClosed += async (bool isApply) =>
                 {
                     if (isApply)
                         await AccountManager.UserAuth(false);
                 };
-                NavigationManager.PopupNavigate(m);
+                NavigationManager.PopupNavigate(messagePopup);
             }
             else
                 NavigationManager.PopupNavigate(new CommentPopup(CommentManager.State.New,null,collection,null,new Comment() { MainId = MainId,ContentId = ContentId}));
