@@ -26,12 +26,12 @@ namespace Brarito.Pattern.Client.Popups
         {
             base.OnSizeAllocated(width, height);
 
-            var view_portait = NativeManager.IsPortrait;
+            var isPortrait = NativeManager.IsPortrait;
             // Runs once per orientation change, because setting HeightRequest triggers another
             // size allocation.
-            if (orientation != view_portait.ToString())
+            if (orientation != isPortrait.ToString())
             {
-                orientation = view_portait.ToString();
+                orientation = isPortrait.ToString();
                 // Caps the popup at 410 only in portrait when it measures taller; otherwise -1
                 // clears the cap so layout sizes it freely.
                 Content.HeightRequest = (NativeManager.IsPortrait && Content.Height > 410) ? 410 : -1;

@@ -96,7 +96,7 @@ namespace Brarito.Pattern.Client.Popups
 
             this.IsPickBusy = true;
             var view = sender as View;
-            var borderId = ((string)view.ClassId).ToInt();
+            var borderId = view.ClassId.ToInt();
             await view.PlayAnimation();
 
             var border = this.Borders.Find(t => t.Id == borderId);

@@ -10,8 +10,8 @@ namespace Brarito.Pattern.Client.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LikePopup : CustomPopup
     {
-        public delegate void LikeType(int likeType);
-        public event LikeType LikeChanged;
+        public delegate void LikeChangedDelegate(int likeType);
+        public event LikeChangedDelegate LikeChanged;
 
         public LikePopup()
         {
@@ -44,7 +44,7 @@ namespace Brarito.Pattern.Client.Popups
 
             var control = sender as View;
             // ClassId holds the reaction number, 0 to 6.
-            int likeType = ((string)control.ClassId).ToInt();
+            int likeType = control.ClassId.ToInt();
 
             await control.PlayLowerAnimation();
 

@@ -66,10 +66,10 @@ namespace Brarito.Pattern.Client.Popups
 
                 // The tapped item carries the anime id in its Data value; an id missing from the
                 // local table opens nothing.
-                Anime getAnimeQuote = DatabaseManager.CurrentClient.GetAnime(ExtensionManager.ToInt(view.Data));
+                Anime anime = DatabaseManager.CurrentClient.GetAnime(ExtensionManager.ToInt(view.Data));
 
-                if (!ExtensionManager.IsNull(getAnimeQuote))
-                    NavigationManager.PopupNavigate(new AnimeDetailPopup(getAnimeQuote.Title, getAnimeQuote.Description, getAnimeQuote.Image, getAnimeQuote.Categories));
+                if (!ExtensionManager.IsNull(anime))
+                    NavigationManager.PopupNavigate(new AnimeDetailPopup(anime.Title, anime.Description, anime.Image, anime.Categories));
 
                 IsBusy = false;
             }, (sender) => !IsBusy);
@@ -127,10 +127,10 @@ namespace Brarito.Pattern.Client.Popups
             this.title.IsVisible = !ExtensionManager.IsNull(title);
             this.about.IsVisible = !ExtensionManager.IsNull(about);
 
-            Anime getAnime = DatabaseManager.CurrentClient.GetAnime(backgroundId);
+            Anime backgroundAnime = DatabaseManager.CurrentClient.GetAnime(backgroundId);
 
-            if (!ExtensionManager.IsNull(getAnime))
-                background.Source = backgroundImage = getAnime.Image;
+            if (!ExtensionManager.IsNull(backgroundAnime))
+                background.Source = backgroundImage = backgroundAnime.Image;
 
             if (isListsHide)
                 return;
@@ -138,7 +138,7 @@ namespace Brarito.Pattern.Client.Popups
             loading.IsLoading = true;
             listLayout.IsVisible = false;
 
-            string getProfile = await ServiceManager.PostRequest("ProfileShow", ExtensionManager.ToTransfer(primaryId.ToString()));
+            string profileResponse = await ServiceManager.PostRequest("ProfileShow", ExtensionManager.ToTransfer(primaryId.ToString()));
 
             // Holds the lists back for a fixed second after the response arrives, so the loading
             // indicator stays up at least that long even when the server answers quickly.
@@ -151,7 +151,7 @@ namespace Brarito.Pattern.Client.Popups
 
             // Warning Request
 
-            if (ExtensionManager.IsNull(getProfile))
+            if (ExtensionManager.IsNull(profileResponse))
             {
                 // On a failed request the list area stays hidden and listsItems stays null, so
                 // only the warning is shown.
@@ -164,7 +164,7 @@ namespace Brarito.Pattern.Client.Popups
 
             // The server answers with one flat list for all three kinds; each entry's Type says
             // which list it belongs to.
-            listsItems = ExtensionManager.DeserializeWithJson<List<ListsItem>>(getProfile);
+            listsItems = ExtensionManager.DeserializeWithJson<List<ListsItem>>(profileResponse);
 
             List<ListsItem> favorites = listsItems.FindAll(t => t.Type == ListsItem.ListType.Favorite);
             List<ListsItem> watcheds = listsItems.FindAll(t => t.Type == ListsItem.ListType.Watched);
