@@ -370,10 +370,10 @@ namespace Brarito.Pattern.Client.ViewModels
             Items = currentItems.OrderByDescending(t => t.Order).ToObservableCollection();
         }
 
-        private void LoadMainItems(string content)
+        private void LoadMainItems(string listName)
         {
             var animeList = DatabaseManager.CurrentClient.GetAnimeList();
-            switch (content)
+            switch (listName)
             {
                 case "En son eklenenler":
                     List<LayoutCombine> lastAddedAnimes = DatabaseManager.CurrentClient.GetCombineList(DataType.LastAddedAnime);

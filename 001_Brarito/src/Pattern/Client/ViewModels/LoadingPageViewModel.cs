@@ -91,7 +91,7 @@ namespace Brarito.Pattern.Client.ViewModels
             else if (initResultType == InitializeManager.InitResultType.Failed)
             {
                 MessagePopup messagePopup = new MessagePopup("Bağlantı hatası", "Sunucu bağlantısı kurulamadı. Tekrar denemek istiyor musun ?", true, false, false, "Tekrar dene", "img_restart", "Ayrıl", "img_cancel");
-                messagePopup.DialogClosed += new MessagePopup.DialogClosedDelegate((bool isApply) =>
+                messagePopup.DialogClosed += (isApply) =>
                 {
                     if (isApply)
                     {
@@ -103,13 +103,13 @@ namespace Brarito.Pattern.Client.ViewModels
                     {
                         NativeManager.Terminate();
                     }
-                });
+                };
                 NavigationManager.PopupNavigate(messagePopup);
             }
             else if (initResultType == InitializeManager.InitResultType.Version)
             {
                 MessagePopup messagePopup = new MessagePopup("Sürüm uyumsuzluğu", "Uygulamanın bu sürümü artık kullanılamıyor. Lütfen yeni sürümü edinin.", true, false, false, "İndir", "img_download", "Ayrıl", "img_cancel");
-                messagePopup.DialogClosed += new MessagePopup.DialogClosedDelegate(async (bool isApply) =>
+                messagePopup.DialogClosed += async (isApply) =>
                 {
                     if (isApply)
                     {
@@ -126,7 +126,7 @@ namespace Brarito.Pattern.Client.ViewModels
                     {
                         NativeManager.Terminate();
                     }
-                });
+                };
                 NavigationManager.PopupNavigate(messagePopup);
             }
         }

@@ -87,8 +87,7 @@ namespace Brarito.Pattern.Client.ViewModels
                 popup.CategoriesSelected += (categories, categoryString) =>
                 {
                     // An empty selection leaves the current results and filter untouched.
-                    var isValid = categories.Count > 0;
-                    if (!isValid)
+                    if (categories.Count <= 0)
                         return;
                     var items = PrepareFilterList(categories);
                     FilterText = categoryString;

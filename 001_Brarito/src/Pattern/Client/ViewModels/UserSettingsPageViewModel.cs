@@ -162,24 +162,24 @@ namespace Brarito.Pattern.Client.ViewModels
                 // Titles are stored by name on this screen, so the popup's preselection is found
                 // by matching the name back to an Id; no match opens it with 0.
                 Title title = DatabaseManager.CurrentClient.GetTitleList().Find(t => t.Name == Title);
-                TitlePickPopup tpp = new TitlePickPopup(title.IsNull() ? 0 : title.Id);
-                tpp.TitlePicked += (t) => 
+                TitlePickPopup titlePopup = new TitlePickPopup(title.IsNull() ? 0 : title.Id);
+                titlePopup.TitlePicked += (t) => 
                 { 
                     Title = DatabaseManager.CurrentClient.GetTitle(t).Name;
                 };
-                NavigationManager.PopupNavigate(tpp);
+                NavigationManager.PopupNavigate(titlePopup);
                 IsBusy = false;
             },
             (sender) => !IsBusy);
             AvatarPickCommand = new Command((sender) =>
             {
                 IsBusy = true;
-                AvatarPickPopup app = new AvatarPickPopup(Avatar.IsNull() ? 0 : Avatar.Id);
-                app.AvatarPicked += (a) =>
+                AvatarPickPopup avatarPopup = new AvatarPickPopup(Avatar.IsNull() ? 0 : Avatar.Id);
+                avatarPopup.AvatarPicked += (a) =>
                 {
                     Avatar = DatabaseManager.CurrentClient.GetAvatar(a);
                 };
-                NavigationManager.PopupNavigate(app);
+                NavigationManager.PopupNavigate(avatarPopup);
                 IsBusy = false;
             },
             (sender) => !IsBusy);
@@ -189,12 +189,12 @@ namespace Brarito.Pattern.Client.ViewModels
                 // The current border is matched by image rather than Id to find the preselection;
                 // no match, or no current border, opens the popup with 0.
                 Border border = DatabaseManager.CurrentClient.GetBorderList().Find(t => t.Image == Border?.Image);
-                BorderPickPopup bpp = new BorderPickPopup(border.IsNull() ? 0 : border.Id);
-                bpp.BorderPicked += (b) =>
+                BorderPickPopup borderPopup = new BorderPickPopup(border.IsNull() ? 0 : border.Id);
+                borderPopup.BorderPicked += (b) =>
                 {
                     Border = DatabaseManager.CurrentClient.GetBorder(b);
                 };
-                NavigationManager.PopupNavigate(bpp);
+                NavigationManager.PopupNavigate(borderPopup);
                 IsBusy = false;
             },
             (sender) => !IsBusy);
@@ -204,12 +204,12 @@ namespace Brarito.Pattern.Client.ViewModels
                 // Background holds an anime image, so the owning anime is looked up by that image
                 // to preselect it; 0 when none matches.
                 Anime anime = DatabaseManager.CurrentClient.GetAnimeList().Find(t => t.Image == Background);
-                BackgroundPickPopup bpp = new BackgroundPickPopup(anime.IsNull() ? 0 : anime.Id);
-                bpp.BackgroundPicked += (b) =>
+                BackgroundPickPopup backgroundPopup = new BackgroundPickPopup(anime.IsNull() ? 0 : anime.Id);
+                backgroundPopup.BackgroundPicked += (b) =>
                 {
                     Background = DatabaseManager.CurrentClient.GetAnime(b).Image;
                 };
-                NavigationManager.PopupNavigate(bpp);
+                NavigationManager.PopupNavigate(backgroundPopup);
                 IsBusy = false;
             },
             (sender) => !IsBusy);
@@ -235,12 +235,12 @@ namespace Brarito.Pattern.Client.ViewModels
             // IsSettingsChanged false.
             Avatar = DatabaseManager.CurrentClient.GetAvatar(userInfo.ImageId);
             Border = DatabaseManager.CurrentClient.GetBorder(userInfo.BorderId);
-            Anime anime2 = DatabaseManager.CurrentClient.GetAnime(userInfo.BackgroundId);
-            if (!anime2.IsNull())
-                Background = anime2.Image;
-            Title title2 = DatabaseManager.CurrentClient.GetTitle(userInfo.TitleId);
+            Anime backgroundAnime = DatabaseManager.CurrentClient.GetAnime(userInfo.BackgroundId);
+            if (!backgroundAnime.IsNull())
+                Background = backgroundAnime.Image;
+            Title userTitle = DatabaseManager.CurrentClient.GetTitle(userInfo.TitleId);
             Nickname = userInfo.Nickname;
-            Title = !title2.IsNull() ? title2.Name : string.Empty;
+            Title = !userTitle.IsNull() ? userTitle.Name : string.Empty;
             // About is kept compressed in the user record and decompressed for editing; a null
             // About becomes an empty string.
             About = !userInfo.About.IsNull() ? Compress.Deserialize(userInfo.About) : string.Empty;
@@ -305,17 +305,17 @@ namespace Brarito.Pattern.Client.ViewModels
             }
             // The local copy is only written after the server accepts the change, using the same
             // values that were sent.
-            Brarito.Pattern.User.Models.UserInfo getUser = DatabaseManager.CurrentUser.GetUserInfo();
-            getUser.Nickname = Nickname;
-            getUser.About = Compress.Serialize(About);
-            getUser.ImageId = Avatar.IsNull() ? 0 : Avatar.Id;
-            getUser.BorderId = Border.IsNull() ? 1 : Border.Id;
-            getUser.TitleId = currentTitle.IsNull() ? 0 : currentTitle.Id;
-            getUser.BackgroundId = currentBackground.IsNull() ? 0 : currentBackground.Id;
-            getUser.IsListsHide = IsListsHide;
+            Brarito.Pattern.User.Models.UserInfo userInfo = DatabaseManager.CurrentUser.GetUserInfo();
+            userInfo.Nickname = Nickname;
+            userInfo.About = Compress.Serialize(About);
+            userInfo.ImageId = Avatar.IsNull() ? 0 : Avatar.Id;
+            userInfo.BorderId = Border.IsNull() ? 1 : Border.Id;
+            userInfo.TitleId = currentTitle.IsNull() ? 0 : currentTitle.Id;
+            userInfo.BackgroundId = currentBackground.IsNull() ? 0 : currentBackground.Id;
+            userInfo.IsListsHide = IsListsHide;
             await Device.InvokeOnMainThreadAsync(() =>
             {
-                DatabaseManager.CurrentUser.UpdateUserInfo(getUser);
+                DatabaseManager.CurrentUser.UpdateUserInfo(userInfo);
             });
             loading.Dispose();
             NavigationManager.PageNavigateBack();

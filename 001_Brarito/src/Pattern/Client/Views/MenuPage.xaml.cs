@@ -46,13 +46,13 @@ namespace Brarito.Pattern.Client.Views
         async void Item_Tapped(object sender, System.EventArgs e)
         {
             // Get the tapped menu item's content.
-            StackLayout sourceObj = (sender as View).FindByName<StackLayout>("content");
+            StackLayout itemContent = (sender as View).FindByName<StackLayout>("content");
             // ClassId is bound to Text in the template, so the visible Turkish label doubles as
             // the menu key; renaming an entry changes routing.
-            string menuId = sourceObj.ClassId;
+            string menuId = itemContent.ClassId;
 
             // Do nice looking animation.
-            await ExtensionManager.PlayUpperAnimation(sourceObj);
+            await ExtensionManager.PlayUpperAnimation(itemContent);
 
             // The menu closes only after the animation finishes, so the tap effect stays visible.
             Shell.Current.FlyoutIsPresented = false;
