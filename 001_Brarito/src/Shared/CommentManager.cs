@@ -84,11 +84,11 @@ namespace Brarito.Shared
             List<Anime> animeList = DatabaseManager.CurrentClient.GetAnimeList();
             PrepareComments(comment, userInfo).ForEach(t =>
             {
-                Anime design = animeList.Find(a => a.Id == t.MainId);
+                Anime anime = animeList.Find(a => a.Id == t.MainId);
 
-                if (!ExtensionManager.IsNull(design))
+                if (!ExtensionManager.IsNull(anime))
                 {
-                    flow.Add(new Flow(new LayoutCombine(design.Id, t.ContentId, design.Title, design.Title, design.Image, DataType.Null, 0), t));
+                    flow.Add(new Flow(new LayoutCombine(anime.Id, t.ContentId, anime.Title, anime.Title, anime.Image, DataType.Null, 0), t));
                 }
             });
 
@@ -158,8 +158,7 @@ namespace Brarito.Shared
                 };
 
                 likes = likes.OrderByDescending(l => l.Count).ToList();
-                Comment comm = new Comment(ExtensionManager.ToInt(ExtensionManager.FromRow(t, "PrimaryId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "MainId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "ContentId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "CommentId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "ReplyId")), ExtensionManager.FromRow(t, "Nickname"), ExtensionManager.FromRow(t, "About"), ExtensionManager.IsNull(title) ? string.Empty : title.Name, avatar, border, ExtensionManager.ToInt(ExtensionManager.FromRow(t, "BackgroundId")), Compress.Deserialize(ExtensionManager.FromRow(t, "Comment")), likes[0], likes[1], likes[2], likes[3], likes[4], likes[5], likes[6], ExtensionManager.ToInt(ExtensionManager.FromRow(t, "LikeType")), ExtensionManager.ToReadableNumber(totalLikes.ToString()), totalReplies, ExtensionManager.ToBoolFromInt(ExtensionManager.FromRow(t, "IsListsHide")), totalLikes <= 0, ExtensionManager.ToBoolFromInt(ExtensionManager.FromRow(t, "IsEdited")), (ExtensionManager.ToInt(ExtensionManager.FromRow(t, "PrimaryId")) == (ExtensionManager.IsNull(userInfo) ? 0 : userInfo.Id)), ExtensionManager.ToBoolFromInt(ExtensionManager.FromRow(t, "IsSpoiler")));
-                comments.Add(comm);
+                comments.Add(new Comment(ExtensionManager.ToInt(ExtensionManager.FromRow(t, "PrimaryId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "MainId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "ContentId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "CommentId")), ExtensionManager.ToInt(ExtensionManager.FromRow(t, "ReplyId")), ExtensionManager.FromRow(t, "Nickname"), ExtensionManager.FromRow(t, "About"), ExtensionManager.IsNull(title) ? string.Empty : title.Name, avatar, border, ExtensionManager.ToInt(ExtensionManager.FromRow(t, "BackgroundId")), Compress.Deserialize(ExtensionManager.FromRow(t, "Comment")), likes[0], likes[1], likes[2], likes[3], likes[4], likes[5], likes[6], ExtensionManager.ToInt(ExtensionManager.FromRow(t, "LikeType")), ExtensionManager.ToReadableNumber(totalLikes.ToString()), totalReplies, ExtensionManager.ToBoolFromInt(ExtensionManager.FromRow(t, "IsListsHide")), totalLikes <= 0, ExtensionManager.ToBoolFromInt(ExtensionManager.FromRow(t, "IsEdited")), (ExtensionManager.ToInt(ExtensionManager.FromRow(t, "PrimaryId")) == (ExtensionManager.IsNull(userInfo) ? 0 : userInfo.Id)), ExtensionManager.ToBoolFromInt(ExtensionManager.FromRow(t, "IsSpoiler"))));
             });
 
             return comments;
@@ -176,7 +175,7 @@ namespace Brarito.Shared
             if (value == null)
                 return string.Empty;
 
-            return Convert.ToBase64String(ComporessionUtils.Zip(Encoding.UTF8.GetBytes(value)));
+            return Convert.ToBase64String(CompressionUtils.Zip(Encoding.UTF8.GetBytes(value)));
         }
 
         public static string Deserialize(this string value)
@@ -184,7 +183,7 @@ namespace Brarito.Shared
             if (value == null)
                 return string.Empty;
 
-            return Encoding.UTF8.GetString(ComporessionUtils.Unzip(Convert.FromBase64String(value)));
+            return Encoding.UTF8.GetString(CompressionUtils.Unzip(Convert.FromBase64String(value)));
         }
         #endregion Methods 
     }

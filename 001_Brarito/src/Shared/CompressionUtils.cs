@@ -6,7 +6,7 @@ namespace Brarito.Shared
     /// <summary>
     /// GZip, the same as the server uses.
     /// </summary>
-    public static class ComporessionUtils
+    public static class CompressionUtils
     {
         #region Methods
 

@@ -119,7 +119,7 @@ namespace Brarito.Shared
             table.GetRows().ForEach(t =>
             {
                 var title = titles.Find(tt => tt.Id == t.FromRow("TitleId").ToInt());
-                var image = avatars.Find(i => i.Id == t.FromRow("ImageId").ToInt());
+                var avatar = avatars.Find(i => i.Id == t.FromRow("ImageId").ToInt());
                 var border = borders.Find(b => b.Id == t.FromRow("BorderId").ToInt());
 
                 var likes = t.FromRow("Likes").ToInt();
@@ -142,7 +142,7 @@ namespace Brarito.Shared
                 // A comment is marked as the current user's when PrimaryId matches their id, or 0
                 // when signed out.
                 comments.Add(new Comment(t.FromRow("PrimaryId").ToInt(), t.FromRow("MainId").ToInt(), t.FromRow("ContentId").ToInt(), t.FromRow("CommentId").ToInt(), t.FromRow("ReplyId").ToInt(),
-                    t.FromRow("Nickname"), t.FromRow("About"), title.IsNull() ? string.Empty : title.Name, image, border, t.FromRow("BackgroundId").ToInt(), Compress.Deserialize(t.FromRow("Comment")),
+                    t.FromRow("Nickname"), t.FromRow("About"), title.IsNull() ? string.Empty : title.Name, avatar, border, t.FromRow("BackgroundId").ToInt(), Compress.Deserialize(t.FromRow("Comment")),
                     reactions[0], reactions[1], reactions[2], reactions[3], reactions[4], reactions[5], reactions[6], t.FromRow("LikeType").ToInt(), total.ToString().ToReadableNumber(),
                     replies, t.FromRow("IsListsHide").ToBoolFromInt(), total <= 0, t.FromRow("IsEdited").ToBoolFromInt(), t.FromRow("PrimaryId").ToInt() == (userInfo.IsNull() ? 0 : userInfo.Id), t.FromRow("IsSpoiler").ToBoolFromInt()));
             });

@@ -44,7 +44,7 @@ namespace Brarito.Shared
             while (IsPopupActive)
                 await Task.Delay(250);
 
-            return await Task.FromResult((CurrentUser, CurrentMessage));
+            return (CurrentUser, CurrentMessage);
         }
 
         public async Task<bool> Logout()
@@ -58,7 +58,7 @@ namespace Brarito.Shared
 
             // Gives the platform sign-out a moment to settle before callers continue.
             await Task.Delay(1000);
-            return await Task.FromResult(true);
+            return true;
         }
 
         private void OnLoginComplete(GoogleUser user, string message)

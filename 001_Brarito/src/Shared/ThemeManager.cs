@@ -24,8 +24,8 @@ namespace Brarito.Shared
         {
             // Any stored value other than "Light", including no value, falls through to the dark
             // theme.
-            var res = PreferenceManager.GetPreference("Theme");
-            if (res == "Light")
+            var theme = PreferenceManager.GetPreference("Theme");
+            if (theme == "Light")
             {
                 Application.Current.UserAppTheme = OSAppTheme.Light;
                 var primaryColor = GetResource<Color>("LightPrimary", ResourceType.Colors).ToHex();

@@ -60,7 +60,7 @@ namespace Brarito.Shared
                     NavigationManager.PopupNavigate(new MessagePopup("Güvenlik uyarısı", "Başka bir cihazdan şifre değiştirilmiş. Oturumun kapatıldı.", false, true, true, "Tamam", "img_done", "Geç", "img_cancel"));
                 }
             }
-            return await Task.FromResult(result);
+            return result;
         }
         public static async Task<string> UpdateUserdata(ListDictionary list)
         {
@@ -83,7 +83,7 @@ namespace Brarito.Shared
                 // returns.
                 Device.BeginInvokeOnMainThread(() => DatabaseManager.CurrentUser.UpdateUserInfo(info));
             }
-            return await Task.FromResult(result);
+            return result;
         }
     }
 }

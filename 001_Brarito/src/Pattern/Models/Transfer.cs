@@ -1,7 +1,7 @@
 namespace Brarito.Pattern.Models
 {
     /// <summary>
-    /// Not a SQLite table; it only carries a single parameter string between screens.
+    /// Not a SQLite table; the body of a request to the server, carrying its comma-joined parameters.
     /// </summary>
     public class Transfer
     {
